@@ -14,27 +14,27 @@ namespace SelviTec
 {
     sealed partial class Painel
     {
-        private sealed partial class x
+        private sealed partial class ExecucaoOtimizacao
         {
-            public void qi() { pv.Obter<TextBlock>("ResumoAnalise").Text = analise.Origem + " · " + analise.Motivo; }
-            private void qj() { pv.Obter<TextBlock>("EstadoEnergia").Text = "Configuração recomendada conferida no plano ativo."; }
+            public void ExibirAnalise() { painel.Obter<TextBlock>("ResumoAnalise").Text = analise.Origem + " · " + analise.Motivo; }
+            private void ExibirEnergia() { painel.Obter<TextBlock>("EstadoEnergia").Text = "Configuração recomendada conferida no plano ativo."; }
             private static bool qk(Painel.ComparacaoAjuste item) { return item.Mudou; }
-            internal sealed class y
+            internal sealed class Progresso
             {
                 public int indice;
             }
 
-            internal sealed class z
+            internal sealed class Passo
             {
-                public Painel.x.y ql;
-                public Painel.x qm;
+                public Painel.ExecucaoOtimizacao.Progresso progresso;
+                public Painel.ExecucaoOtimizacao execucao;
                 public KeyValuePair<string, Action<Action<string>>> etapa;
                 /// <summary>
                 /// Progress runs from 10 toward 90 in double arithmetic, so there is no integer
                 /// truncation. For example, with 4 steps, index 1 gives 10 + 80·1/4 = 30 and the
                 /// label "2 / 4".
                 /// </summary>
-                public void qn() { qm.pv.ExibirEtapaOtimizacao(10d + 80d * ql.indice / qm.etapas.Length, (ql.indice + 1) + " / " + qm.etapas.Length, etapa.Key); }
+                public void Exibir() { execucao.painel.ExibirEtapaOtimizacao(10d + 80d * progresso.indice / execucao.etapas.Length, (progresso.indice + 1) + " / " + execucao.etapas.Length, etapa.Key); }
             }
         }
 
@@ -42,7 +42,7 @@ namespace SelviTec
         /// Only one operation may run at a time. The executando flag has no lock, so this must be
         /// called on the UI thread.
         /// </summary>
-        async void ExecutarOperacao(string titulo, Action<Action<string>> operacao, Action depois, List<ComparacaoAjuste> comparacao, bool medir, Action<bool> aoMedir)
+        async void ExecutarOperacao(string titulo, Action<Action<string>> operacao, Action depois = null, List<ComparacaoAjuste> comparacao = null, bool medir = false, Action<bool> aoMedir = null)
         {
             if (executando) { MostrarMensagem("Aguarde a operação atual terminar."); return; }
             executando = true;
@@ -115,7 +115,7 @@ namespace SelviTec
             }
         }
 
-        async void CarregarPagina(string pagina)
+        async void AtualizarInventario(string pagina)
         {
             // HashSet.Add returns false while this page is already loading, so a page never has
             // two concurrent loads. The entry is removed in finally.

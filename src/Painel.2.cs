@@ -26,8 +26,8 @@ namespace SelviTec
 
             int falhas = 0;
             bool concluiu = false;
-            AnaliseSistema analise = null;
-            InventarioHardware hardware = null;
+            AnalisePc analise = null;
+            HardwarePc hardware = null;
             List<ComparacaoAjuste> comparacao = new List<ComparacaoAjuste>();
             // Read here on the UI thread because the steps run later on a pool thread, where
             // controls cannot be read. IsChecked == true treats an indeterminate box as unchecked.
@@ -42,7 +42,7 @@ namespace SelviTec
             {
                 new KeyValuePair<string, Action<Action<string>>>("Detectar CPU, RAM, GPU e bateria", log =>
                 {
-                    analise = DetectorSistema.Analisar();
+                    analise = AnaliseLocal.Analisar(HardwarePc.Ler(), log);
                     hardware = analise.Hardware;
                     // A dedicated GPU count takes precedence over an integrated one.
                     string detectados = hardware.GpusExternas > 0
@@ -57,7 +57,7 @@ namespace SelviTec
                     {
                         itens = "nenhum app selecionado";
                     }
-                    log("Hardware analisado · " + hardware.Cpus + " CPU(s), " + hardware.Gpus + " GPU(s), " + hardware.Baterias + " bateria(s), " + itens);
+                    log("Hardware analisado · " + hardware.Cpus + " CPU(s), " + hardware.Gpus.Length + " GPU(s), " + hardware.Baterias + " bateria(s), " + itens);
                 }),
                 new KeyValuePair<string, Action<Action<string>>>("Priorizar desempenho da CPU", log => AperfeicoarEnergia(log, analise, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Detectar jogos e priorizar a placa de vídeo", log => AplicarSelecaoGpu(log, analise, comparacao)),
@@ -65,7 +65,7 @@ namespace SelviTec
                 new KeyValuePair<string, Action<Action<string>>>("Configurar recursos de jogos", log => AplicarPerformanceExtras(log, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Reduzir efeitos visuais do Windows", log => ConfigurarCategoria("Visual", log, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Ajustar o Explorador de arquivos", log => ConfigurarCategoria("Explorador", log, comparacao)),
-                new KeyValuePair<string, Action<Action<string>>>("Aplicar preferências de privacidade", log => ConfigurarCategoria("Personalizados", log, comparacao)),
+                new KeyValuePair<string, Action<Action<string>>>("Aplicar preferências de privacidade", log => ConfigurarCategoria("Privacidade", log, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Limpar arquivos temporários antigos", log =>
                 {
                     if (limparTemporarios)
@@ -136,6 +136,13 @@ namespace SelviTec
                 int passo = 0;
                 foreach (KeyValuePair<string, Action<Action<string>>> etapa in etapas)
                 {
+                    // Stop requests are checked before each step. Returning leaves concluiu false,
+                    // so the run ends as "Atenção" and the steps already applied stay restorable.
+                    ExecucaoJanela janela = execucaoJanela;
+                    if (fechada || (janela != null && janela.Parar))
+                    {
+                        return;
+                    }
                     string estado = "Fazendo " + etapa.Key;
                     log(estado);
                     int total = etapas.Length;
@@ -185,6 +192,28 @@ namespace SelviTec
         }
 
         /// <summary>
+        /// PC Fast's CPU step does what ExecucaoOtimizacao.AplicarEnergia does, which falls back to
+        /// the built-in rules when detection failed and left analise null.
+        /// </summary>
+        private void AperfeicoarEnergia(Action<string> log, AnalisePc analise, List<ComparacaoAjuste> comparacao)
+        {
+            new ExecucaoOtimizacao { painel = this, analise = analise }.AplicarEnergia(log);
+        }
+
+        /// <summary>
+        /// Reuses the adapters the detection step read, and only queries the system when it failed.
+        /// </summary>
+        private void AplicarSelecaoGpu(Action<string> log, AnalisePc analise, List<ComparacaoAjuste> comparacao)
+        {
+            AplicarGpuConhecida(analise == null ? Sistema.Gpus() : analise.Hardware.Placas, log);
+        }
+
+        private void AplicarPerformanceExtras(Action<string> log, List<ComparacaoAjuste> comparacao)
+        {
+            ConfigurarCategoria("Jogos", log, comparacao);
+        }
+
+        /// <summary>
         /// Touches controls, so the steps call it through NaInterface. The modal window gets the
         /// untranslated text, while the panel labels go through Idioma.Texto.
         /// </summary>
@@ -220,9 +249,9 @@ namespace SelviTec
                         log(erro.Message);
                     }
                 }
-                // The diagnosis runs even when a category failed. The throw comes after it so the
-                // operation still ends as "Revisar"; because it leaves the operation, the
-                // after-measurement and comparison are skipped.
+                // The diagnosis runs even when a category failed. The throw comes after it, so the
+                // operation ends as "Falha" while the after-measurement and comparison are still
+                // shown.
                 DiagnosticarSistema(log);
                 if (falhas > 0)
                 {
@@ -555,7 +584,7 @@ namespace SelviTec
                     }
                     // If the state is not reached within 20 seconds, this throws
                     // System.ServiceProcess.TimeoutException. ExecutarOperacao reports that as a
-                    // failure, and the service list is not refreshed.
+                    // failure and still refreshes the service list.
                     servico.WaitForStatus(desejado, TimeSpan.FromSeconds(20));
                     log(item.Titulo + " · Estado confirmado · " + desejado);
                 }
@@ -699,109 +728,6 @@ namespace SelviTec
                 ExibirArquivos(recuperacao ? limpeza.Recuperaveis() : limpeza.Analisar(null), recuperacao);
                 log("Arquivos concluídos · " + sucesso + " · Falhas · " + falhas);
             }, null, null, definitivo);
-        }
-
-        /// <summary>
-        /// Because this is async void, it returns to the caller at the first await, so callers go
-        /// on while the operation runs and never see its exceptions. The executando flag set below
-        /// is the only thing that keeps two operations from overlapping.
-        /// </summary>
-        private async void ExecutarOperacao(
-            string titulo,
-            Action<Action<string>> operacao,
-            Action depois = null,
-            List<ComparacaoAjuste> comparacao = null,
-            bool medir = false,
-            Action<bool> aoMedir = null)
-        {
-            if (executando)
-            {
-                MostrarMensagem("Aguarde a operação atual terminar.");
-                return;
-            }
-
-            executando = true;
-            Janela.Cursor = System.Windows.Input.Cursors.Wait;
-            NaInterface(() =>
-            {
-                Obter<TextBlock>("EstadoOperacao").Text = titulo;
-                MostrarOperacao(titulo);
-            });
-            Registrar(titulo);
-            Leitura antes = null;
-            // The before-measurement runs here, before the first await, on the caller's thread.
-            // Only the operation itself moves to the thread pool.
-            if (medir)
-            {
-                antes = MedirParaComparacao(titulo, "antes");
-                aoMedir?.Invoke(false);
-            }
-
-            try
-            {
-                // The operation runs on the thread pool, so anything it does to controls has to go
-                // through NaInterface. The code after the await resumes on the captured context.
-                await Task.Run(() => operacao(Registrar));
-                if (medir)
-                {
-                    Leitura medicaoDepois = MedirParaComparacao(titulo, "depois");
-                    if (antes != null && medicaoDepois != null)
-                    {
-                        ComparacaoAjuste resultado = new ComparacaoAjuste(titulo, antes, medicaoDepois);
-                        comparacao?.Add(resultado);
-                        ExibirMedicoes(titulo, antes, medicaoDepois);
-                    }
-                    aoMedir?.Invoke(true);
-                }
-                NaInterface(() =>
-                {
-                    Obter<TextBlock>("EstadoOperacao").Text = titulo + " · Concluído";
-                    MostrarMensagem(titulo + " · Concluído");
-                });
-                // depois runs only when the operation and the after-measurement finish without
-                // throwing. None of the catch blocks call it.
-                if (depois != null)
-                {
-                    depois();
-                }
-            }
-            catch (ExecucaoWindowsException erro)
-            {
-                // The retry goes through this same method, so it is refused while another
-                // operation holds executando. It also neither measures nor adds comparisons.
-                MostrarErroWindows(Registrar, erro, () => ExecutarOperacao("Aceitar e tentar de novo", operacao, depois, comparacao, false, null));
-                NaInterface(() =>
-                {
-                    Obter<TextBlock>("EstadoOperacao").Text = titulo + " · Revisar";
-                    MostrarMensagem(titulo + " · Aguardando uma decisão");
-                });
-            }
-            catch (InvalidOperationException erro)
-            {
-                Registrar(titulo + " · " + erro.Message);
-                NaInterface(() =>
-                {
-                    Obter<TextBlock>("EstadoOperacao").Text = titulo + " · Revisar";
-                    MostrarMensagem(erro.Message);
-                });
-            }
-            catch (Exception erro)
-            {
-                Registrar(titulo + " · " + erro.Message);
-                NaInterface(() =>
-                {
-                    Obter<TextBlock>("EstadoOperacao").Text = "Falha em: " + titulo;
-                    MostrarMensagem("Falha em: " + titulo);
-                });
-            }
-            finally
-            {
-                // Reset in finally so a throwing operation never leaves every later call blocked
-                // by the guard.
-                executando = false;
-                Janela.Cursor = System.Windows.Input.Cursors.Arrow;
-                NaInterface(OcultarOperacao);
-            }
         }
 
         private Leitura MedirParaComparacao(string titulo, string fase)

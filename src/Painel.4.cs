@@ -110,8 +110,8 @@ namespace SelviTec
             detalhesPc = new StackPanel();
             painel.Children.Add(detalhesPc);
             painel.Children.Add(NovoBotao("Exportar relatório…", ExportarHardware));
-            Obter<Button>("AtualizarDispositivo").Click += (s, e) => AtualizarHardwareDetalhado();
-            Obter<Button>("SobreDispositivo").Click += (s, e) => AtualizarHardwareDetalhado();
+            Obter<Button>("AtualizarDispositivo").Click += (s, e) => CarregarHardware();
+            Obter<Button>("SobreDispositivo").Click += (s, e) => CarregarHardware();
         }
 
         private async void AtualizarHardwareDetalhado()

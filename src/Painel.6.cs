@@ -145,8 +145,8 @@ namespace SelviTec
             timer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromSeconds(2) };
             timer.Tick += (sender, args) => AtualizarMonitor();
             Janela.Loaded += (sender, args) => ControlarMonitor();
-            // fechada is set before the timer stops because a monitor read already in flight can
-            // complete after close; AtualizarMonitor checks the flag once the await returns.
+            // A monitor read already in flight can complete after close; AtualizarMonitor finds
+            // the timer stopped once the await returns and discards it.
             Janela.Closed += (sender, args) => { fechada = true; timer.Stop(); };
             // The lists are filled before the first navigation, so the tweak page is never shown
             // empty.
@@ -249,7 +249,7 @@ namespace SelviTec
             if (destino == "Entrada" && entradaCarregada == null) LerEntrada();
             if (destino == "Gpu") AtualizarGpu();
             AtualizarPaginaSistema(destino);
-            if (destino == "Dispositivo" && hardwareDetalhado.Length == 0) AtualizarHardwareDetalhado();
+            if (destino == "Dispositivo" && hardwareDetalhado.Length == 0) CarregarHardware();
             ControlarMonitor();
             // Reaplica o idioma depois que a página termina o layout.
             Janela.Dispatcher.BeginInvoke((Action)(() => { if (!fechada) Idioma.Aplicar(Janela); }), DispatcherPriority.Loaded);
@@ -304,17 +304,6 @@ namespace SelviTec
             Obter<Button>("RestaurarTudo").IsEnabled = ajustes.Any(item => item.PodeRestaurar);
             // Returns true only when every tweak in the catalog is available.
             return ajustes.All(item => item.Disponivel);
-        }
-        /// <summary>
-        /// fechada is checked on both sides of the await, since the window can close while LerAsync
-        /// is still running and the labels must not be touched afterwards.
-        /// </summary>
-        internal async void AtualizarMonitor()
-        {
-            if (fechada) return;
-            var leitura = await monitor.LerAsync();
-            if (fechada) return;
-            ExibirLeitura(leitura);
         }
         internal void ExibirLeitura(Leitura leitura)
         {

@@ -74,7 +74,7 @@ namespace SelviTec {
 							return;
 						}
 						if (text == "FecharAplicativo") {
-							this.FecharAplicativo((AplicativoAberto)button.DataContext);
+							this.PedirFechamento((AplicativoAberto)button.DataContext);
 							return;
 						}
 						// Tags not handled above are ignored.
