@@ -1,63 +1,131 @@
-// STUB (issue 4): placeholder so the build lands; replaced by the real implementation.
 using System;
-using System.Windows.Media;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Threading;
 
 namespace SelviTec
 {
+    /// <summary>
+    /// One snapshot of the monitor. Cpu, Ram and Disco are percentages, RamTotal and DiscoLivre
+    /// GiB, Download and Upload bytes per second, and Unidade is the system drive. Null means
+    /// unknown, so a new Leitura is all unknown.
+    /// </summary>
     internal sealed class Leitura
     {
         internal double? Cpu, Ram, RamTotal, Disco, DiscoLivre, Download, Upload;
         internal string Unidade;
     }
 
+    /// <summary>
+    /// Ler keeps the previous CPU times and network counters of this instance, so CPU and the
+    /// network rates cover the time since the previous call; the first call leaves them null.
+    /// </summary>
     internal sealed class MonitorSistema
     {
-        internal Leitura Ler() { throw new NotImplementedException(); }
-        internal static Leitura LerRecursos() { throw new NotImplementedException(); }
-        internal static Leitura MedirRecursos() { throw new NotImplementedException(); }
-    }
+        [DllImport("kernel32.dll", SetLastError = true)] private static extern bool GetSystemTimes(out long ocioso, out long nucleo, out long usuario);
+        [DllImport("kernel32.dll", SetLastError = true)] private static extern bool GlobalMemoryStatusEx([In, Out] EstadoMemoria estado);
 
-    internal sealed class HardwarePc
-    {
-        internal int Cpus, Baterias, GpusExternas, GpusIntegradas;
-        internal string[] Gpus;
-        internal InfoSistema[] Placas;
-        internal static HardwarePc Ler() { throw new NotImplementedException(); }
-        internal static bool RecursosLimitados(int processadores, double? ramGiB) { throw new NotImplementedException(); }
-    }
+        [StructLayout(LayoutKind.Sequential)]
+        private sealed class EstadoMemoria
+        {
+            internal uint Tamanho = (uint)Marshal.SizeOf(typeof(EstadoMemoria));
+            internal uint Carga;
+            internal ulong Total, Disponivel, PaginacaoTotal, PaginacaoDisponivel, VirtualTotal, VirtualDisponivel, VirtualEstendida;
+        }
 
-    internal sealed class AnalisePc
-    {
-        internal HardwarePc Hardware;
-        internal string Origem, Motivo;
-        internal ConfiguracaoEnergia Energia() { throw new NotImplementedException(); }
-        internal static AnalisePc PorRegras(HardwarePc hardware) { throw new NotImplementedException(); }
-    }
+        private const double GiB = 1073741824.0;
+        private long ocioso, ocupado;
+        private long recebidos = -1, enviados;
+        private readonly Stopwatch relogio = new Stopwatch();
 
-    internal static class AnaliseLocal
-    {
-        internal static AnalisePc Analisar(HardwarePc hardware, Action<string> log) { throw new NotImplementedException(); }
-    }
+        internal Leitura Ler()
+        {
+            Leitura leitura = LerRecursos();
+            leitura.Cpu = Cpu();
+            long recebidosAgora = 0, enviadosAgora = 0;
+            foreach (NetworkInterface rede in NetworkInterface.GetAllNetworkInterfaces())
+            {
+                if (rede.OperationalStatus != OperationalStatus.Up || rede.NetworkInterfaceType == NetworkInterfaceType.Loopback || rede.NetworkInterfaceType == NetworkInterfaceType.Tunnel) continue;
+                IPInterfaceStatistics estatisticas = rede.GetIPStatistics();
+                recebidosAgora += estatisticas.BytesReceived;
+                enviadosAgora += estatisticas.BytesSent;
+            }
+            double segundos = relogio.Elapsed.TotalSeconds;
+            // A counter that went down (an adapter left) gives no rate for this call.
+            if (recebidos >= 0 && segundos > 0 && recebidosAgora >= recebidos && enviadosAgora >= enviados)
+            {
+                leitura.Download = (recebidosAgora - recebidos) / segundos;
+                leitura.Upload = (enviadosAgora - enviados) / segundos;
+            }
+            recebidos = recebidosAgora;
+            enviados = enviadosAgora;
+            relogio.Restart();
+            return leitura;
+        }
 
-    internal sealed class InfoSistema
-    {
-        internal InfoSistema(string titulo, string valor, string detalhe, long ordem = 0) { throw new NotImplementedException(); }
-        public string Titulo { get; private set; }
-        public string Valor { get; private set; }
-        public string Detalhe { get; private set; }
-        internal long Ordem { get; private set; }
-        public ImageSource Icone { get; set; }
-    }
+        /// <summary>
+        /// Busy time is kernel plus user time less idle time (kernel time includes idle), as a
+        /// share of the time since the previous sample.
+        /// </summary>
+        private double? Cpu()
+        {
+            long oci, nucleo, usuario;
+            if (!GetSystemTimes(out oci, out nucleo, out usuario)) return null;
+            long ocupadoAgora = nucleo + usuario - oci;
+            double? cpu = null;
+            long total = (ocupadoAgora - ocupado) + (oci - ocioso);
+            if ((ocupado != 0 || ocioso != 0) && total > 0)
+                cpu = Math.Max(0, Math.Min(100, 100.0 * (ocupadoAgora - ocupado) / total));
+            ocioso = oci;
+            ocupado = ocupadoAgora;
+            return cpu;
+        }
 
-    internal sealed class AplicativoAberto
-    {
-        public string Nome { get; private set; }
-        public string Memoria { get; private set; }
-        public bool Selecionado { get; set; }
-        internal bool CandidatoParaReducaoAutomatica { get; private set; }
-        internal static AplicativoAberto[] Listar() { throw new NotImplementedException(); }
-        internal static string ReduzirMemoriaPropria() { throw new NotImplementedException(); }
-        internal string ReduzirMemoria(bool automatico) { throw new NotImplementedException(); }
-        internal bool SolicitarFechamento() { throw new NotImplementedException(); }
+        /// <summary>
+        /// RAM in use and the system drive; CPU and network stay null.
+        /// </summary>
+        internal static Leitura LerRecursos()
+        {
+            Leitura leitura = new Leitura();
+            EstadoMemoria memoria = new EstadoMemoria();
+            if (GlobalMemoryStatusEx(memoria) && memoria.Total > 0)
+            {
+                leitura.RamTotal = memoria.Total / GiB;
+                leitura.Ram = 100.0 * (memoria.Total - memoria.Disponivel) / memoria.Total;
+            }
+            DriveInfo unidade = new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory));
+            leitura.Unidade = unidade.Name;
+            if (unidade.IsReady && unidade.TotalSize > 0)
+            {
+                leitura.DiscoLivre = unidade.TotalFreeSpace / GiB;
+                leitura.Disco = 100.0 * (unidade.TotalSize - unidade.TotalFreeSpace) / unidade.TotalSize;
+            }
+            return leitura;
+        }
+
+        /// <summary>
+        /// CPU over 3 s from two samples, RAM as the mean of six readings taken every 0.5 s, and
+        /// the system drive at the end. Network rates stay null.
+        /// </summary>
+        internal static Leitura MedirRecursos()
+        {
+            MonitorSistema monitor = new MonitorSistema();
+            monitor.Cpu();
+            double[] ram = new double[6];
+            Leitura leitura = null;
+            for (int i = 0; i < ram.Length; i++)
+            {
+                Thread.Sleep(500);
+                leitura = LerRecursos();
+                if (leitura.Ram == null) throw new InvalidOperationException("O Windows não informou o uso de memória.");
+                ram[i] = leitura.Ram.Value;
+            }
+            leitura.Ram = ram.Average();
+            leitura.Cpu = monitor.Cpu();
+            return leitura;
+        }
     }
 }
