@@ -6,7 +6,7 @@ namespace SelviTec.Testes
 {
     public class InicializacaoTests
     {
-        const string Base = @"Software\SelviTec.Testes\Inicializacao";
+        const string Base = @"Software\SelviTec.Testes";
 
         [Fact]
         public void DesativarGuardaCopiaERestaurarDevolveComOTipo()
@@ -46,7 +46,7 @@ namespace SelviTec.Testes
                     Assert.Null(copia.GetValue("ID"));
                 }
             }
-            finally { Registry.CurrentUser.DeleteSubKeyTree(Base + @"\Mudou", false); }
+            finally { Registry.CurrentUser.DeleteSubKeyTree(Base, false); }
         }
     }
 }
