@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -23,7 +22,6 @@ namespace SelviTec
             "chrome", "msedge", "firefox", "opera", "brave", "vivaldi",
             "discord", "telegram", "whatsapp", "slack", "teams", "ms-teams", "skype", "signal"
         };
-        private static readonly CultureInfo Portugues = CultureInfo.GetCultureInfo("pt-BR");
 
         private int id;
         private string processo;
@@ -56,7 +54,7 @@ namespace SelviTec
                             processo = p.ProcessName,
                             bytes = memoria,
                             Nome = string.IsNullOrWhiteSpace(p.MainWindowTitle) ? p.ProcessName : p.MainWindowTitle,
-                            Memoria = Formatar(memoria),
+                            Memoria = Sistema.Memoria(memoria),
                             CandidatoParaReducaoAutomatica = IsIconic(p.MainWindowHandle) && NavegadoresMensageiros.Contains(p.ProcessName, StringComparer.OrdinalIgnoreCase)
                         });
                     }
@@ -120,9 +118,7 @@ namespace SelviTec
             long antes = p.WorkingSet64;
             if (!EmptyWorkingSet(p.Handle)) throw new Win32Exception();
             p.Refresh();
-            return "Memória residente " + Formatar(antes) + " → " + Formatar(p.WorkingSet64);
+            return "Memória residente " + Sistema.Memoria(antes) + " → " + Sistema.Memoria(p.WorkingSet64);
         }
-
-        private static string Formatar(long bytes) { return (bytes / 1048576.0).ToString("N0", Portugues) + " MiB"; }
     }
 }

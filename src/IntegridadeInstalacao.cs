@@ -208,7 +208,7 @@ namespace SelviTec
         /// <summary>
         /// Bytes to MiB by 2^20, e.g. 52428800 gives "50 MiB" in pt-BR formatting.
         /// </summary>
-        private static string Memoria(long bytes) { return (bytes / 1048576.0).ToString("N0", Portugues) + " MiB"; }
+        internal static string Memoria(long bytes) { return (bytes / 1048576.0).ToString("N0", Portugues) + " MiB"; }
         private static readonly CultureInfo Portugues = CultureInfo.GetCultureInfo("pt-BR");
     }
 
