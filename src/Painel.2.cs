@@ -90,7 +90,7 @@ namespace SelviTec
                     {
                         log("Redução de memória · Nenhum aplicativo selecionado");
                         // The app list is refreshed even when nothing was selected.
-                        AtualizarApps();
+                        NaInterface(AtualizarApps);
                         return;
                     }
                     foreach (AplicativoAberto app in lista)
@@ -104,7 +104,7 @@ namespace SelviTec
                             log(app.Nome + " · " + erro.Message);
                         }
                     }
-                    AtualizarApps();
+                    NaInterface(AtualizarApps);
                 })
             };
 

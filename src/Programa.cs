@@ -13,10 +13,11 @@ namespace SelviTec
             var aplicativo = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
             Idioma.Carregar();
             if (!Licenca.Abrir()) return;
+            // Consent is asked and saved before the Configurações page reads it.
+            ConexaoLicenca.Iniciar();
             var painel = new Painel();
             aplicativo.MainWindow = painel.Janela;
             aplicativo.ShutdownMode = ShutdownMode.OnMainWindowClose;
-            ConexaoLicenca.Iniciar();
             aplicativo.Run(painel.Janela);
         }
     }

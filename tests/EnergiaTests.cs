@@ -28,6 +28,7 @@ namespace SelviTec.Testes
                 Assert.Equal("powercfg.exe", programa);
                 Comandos.Add(argumentos);
                 string[] p = argumentos.Split(' ');
+                if (p[0] == "/duplicatescheme" && !Planos.Contains(Guid.Parse(p[1]))) throw new InvalidOperationException("O Windows retornou 1.");
                 if (p[0] == "/duplicatescheme") Planos.Add(Guid.Parse(p[2]));
                 if (p[0] == "/setactive") Ativo = Guid.Parse(p[1]);
                 if (p[0] == "/delete") Planos.Remove(Guid.Parse(p[1]));
@@ -83,6 +84,31 @@ namespace SelviTec.Testes
                 var windows = new WindowsFalso(equilibrado) { Recusar = true };
                 Assert.Throws<InvalidOperationException>(() => new ConfiguradorEnergia(windows, new RegistroEnergia(), windows).Aplicar(equilibrado, ConfiguracaoEnergia.ParaJogos(), delegate { }));
                 Assert.Equal(equilibrado, new RegistroEnergia().Ler().Value.Anterior);
+            }
+            finally { LimparChave(); }
+        }
+
+        [Fact]
+        public void CopiaFalhaMantemOPlanoCriadoAntesParaRestaurar()
+        {
+            LimparChave();
+            try
+            {
+                Guid equilibrado = Guid.NewGuid();
+                var windows = new WindowsFalso(equilibrado);
+                var energia = new ConfiguradorEnergia(windows, new RegistroEnergia(), windows);
+                energia.Aplicar(equilibrado, ConfiguracaoEnergia.ParaJogos(), delegate { });
+                Guid primeiro = windows.Ativo;
+                energia.Aplicar(equilibrado, ConfiguracaoEnergia.ParaJogos(), delegate { });
+                Guid criado = windows.Ativo;
+
+                // The list still offers the first plan, which the second change deleted.
+                Assert.Throws<InvalidOperationException>(() => energia.Aplicar(primeiro, ConfiguracaoEnergia.ParaJogos(), delegate { }));
+                Assert.Equal((equilibrado, criado), new RegistroEnergia().Ler().Value);
+
+                Assert.True(energia.Restaurar(delegate { }));
+                Assert.Equal(equilibrado, windows.Ativo);
+                Assert.DoesNotContain(criado, windows.Planos);
             }
             finally { LimparChave(); }
         }
