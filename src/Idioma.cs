@@ -354,9 +354,8 @@ if (conteudo != null && conteudo.Content is string) { var velho = (string)conteu
 var cabecalho = no as HeaderedContentControl;
 if (cabecalho != null && cabecalho.Header is string) { var velho = (string)cabecalho.Header; var novo = Texto(velho); if (novo != velho) cabecalho.SetCurrentValue(HeaderedContentControl.HeaderProperty, novo); }
 var elemento = no as FrameworkElement;
-// A string ToolTip is assigned directly, even when the translation is unchanged, so it becomes a
-// local value.
-if (elemento != null && elemento.ToolTip is string) elemento.ToolTip = Texto((string)elemento.ToolTip);
+// A string ToolTip is changed the same way, through SetCurrentValue and only when it differs.
+if (elemento != null && elemento.ToolTip is string) { var velho = (string)elemento.ToolTip; var novo = Texto(velho); if (novo != velho) elemento.SetCurrentValue(FrameworkElement.ToolTipProperty, novo); }
 // Logical children are walked first, then visual children. Logical children that are not
 // DependencyObjects, such as plain strings, are skipped, and only Visual nodes go to
 // VisualTreeHelper, which reaches template parts that have no logical parent. A control whose

@@ -270,9 +270,10 @@ namespace SelviTec
                 }
             }
             foreach (KeyValuePair<string, string[]> par in copias) { itens.Add(new EntradaInicializacao { Titulo = par.Key, Comando = par.Value[2], Estado = "Desativado pelo SelviTec · Cópia disponível", PodeRestaurar = true, ChaveCopia = Identificador(par.Key) }); }
-            LerMaquina(itens, RegistryView.Default, "Todos os usuários");
-            // The 32-bit registry view is read separately on 64-bit systems and listed with its
-            // own label.
+            // A 32-bit process on 64-bit Windows would see the 32-bit view as Default, so the
+            // 64-bit view is named there. The 32-bit view is read separately on 64-bit systems
+            // and listed with its own label.
+            LerMaquina(itens, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Default, "Todos os usuários");
             if (Environment.Is64BitOperatingSystem) { LerMaquina(itens, RegistryView.Registry32, "Todos os usuários · 32 bits"); }
             LerPasta(itens, Environment.SpecialFolder.Startup, "Pasta de inicialização da conta");
             LerPasta(itens, Environment.SpecialFolder.CommonStartup, "Pasta de inicialização compartilhada");

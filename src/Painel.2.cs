@@ -169,7 +169,8 @@ namespace SelviTec
                 }
 
                 log("Resumo · " + (etapas.Length - falhas) + " concluídos · " + falhas + " pendentes");
-                concluiu = true;
+                // A failed step also ends the run as "Atenção".
+                concluiu = falhas == 0;
             }, () =>
             {
                 NaInterface(() =>

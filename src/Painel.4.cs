@@ -227,8 +227,9 @@ namespace SelviTec
             if (novoSensor)
             {
                 // This collects the headers of the groups that are expanded now, so a rebuild
-                // keeps them open.
+                // keeps them open. Only the first build opens the first group by default.
                 var recolhidos = gruposSensores.Children.OfType<Expander>().Where(e => e.IsExpanded).Select(e => (string)e.Header).ToArray();
+                bool primeiraMontagem = gruposSensores.Children.Count == 0;
                 gruposSensores.Children.Clear();
                 foreach (var grupo in sensores.GroupBy(s => s.Grupo))
                 {
@@ -247,7 +248,7 @@ namespace SelviTec
                     {
                         Header = grupo.Key,
                         Foreground = Brushes.White,
-                        IsExpanded = recolhidos.Contains(grupo.Key) || gruposSensores.Children.Count == 0,
+                        IsExpanded = recolhidos.Contains(grupo.Key) || (primeiraMontagem && gruposSensores.Children.Count == 0),
                         Content = lista,
                         Margin = new Thickness(0, 6, 0, 6)
                     });
