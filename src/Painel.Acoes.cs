@@ -22,9 +22,9 @@ namespace SelviTec {
 			}
 			// Limited machines poll every 6 s instead of every 2 s. The interval is only assigned
 			// when it changes.
-			TimeSpan timeSpan = TimeSpan.FromSeconds((double)(this.recursosLimitados ? 6 : 2));
-			if (this.timer.Interval != timeSpan) {
-				this.timer.Interval = timeSpan;
+			TimeSpan intervalo = TimeSpan.FromSeconds(this.recursosLimitados ? 6 : 2);
+			if (this.timer.Interval != intervalo) {
+				this.timer.Interval = intervalo;
 			}
 			// Ram is a percentage of RamTotal. For example, 25% of 16 GiB shows as 4,0 GiB in use.
 			// Both values must be known, or the "unavailable" text is shown.
@@ -64,24 +64,24 @@ namespace SelviTec {
 			if (button == null) {
 				return;
 			}
-			string text = button.Tag as string;
-			if (text != null) {
-				if (!(text == "Aplicar")) {
+			string comando = button.Tag as string;
+			if (comando != null) {
+				if (comando != "Aplicar") {
 					// "Restaurar" falls through to the call below with restaurar = true.
-					if (!(text == "Restaurar")) {
-						if (text == "Ferramenta") {
+					if (comando != "Restaurar") {
+						if (comando == "Ferramenta") {
 							this.AbrirConfiguracao(((Painel.Atalho)button.DataContext).Destino);
 							return;
 						}
-						if (text == "FecharAplicativo") {
+						if (comando == "FecharAplicativo") {
 							this.PedirFechamento((AplicativoAberto)button.DataContext);
 							return;
 						}
 						// Tags not handled above are ignored.
-						if (text != "DesativarInicializacao" && text != "RestaurarInicializacao") {
+						if (comando != "DesativarInicializacao" && comando != "RestaurarInicializacao") {
 							return;
 						}
-						this.AlterarInicializacao((EntradaInicializacao)button.DataContext, (string)button.Tag == "RestaurarInicializacao");
+						this.AlterarInicializacao((EntradaInicializacao)button.DataContext, comando == "RestaurarInicializacao");
 						return;
 					}
 				} else {
@@ -98,25 +98,25 @@ namespace SelviTec {
 				this.MostrarMensagem("Aguarde a operação atual terminar.");
 				return;
 			}
-			string text;
+			string mensagem;
 			try {
-				bool flag;
+				bool mudou;
 				// Only the apply or restore call is wrapped in BloqueioUsuario. Refreshing and
 				// messages happen after the block is released.
 				using (new BloqueioUsuario()) {
-					flag = (restaurar ? item.Ajuste.Restaurar() : item.AplicarEscolha());
+					mudou = (restaurar ? item.Ajuste.Restaurar() : item.AplicarEscolha());
 				}
 				if (restaurar) {
-					text = (flag ? "Preferência anterior restaurada." : "Não há uma cópia para restaurar.");
+					mensagem = (mudou ? "Preferência anterior restaurada." : "Não há uma cópia para restaurar.");
 				} else {
-					text = (flag ? "Ajuste aplicado. Você pode restaurar a preferência anterior." : "A configuração já corresponde ao ajuste.");
+					mensagem = (mudou ? "Ajuste aplicado. Você pode restaurar a preferência anterior." : "A configuração já corresponde ao ajuste.");
 				}
 			} catch (Exception ex) {
-				text = ex.Message;
+				mensagem = ex.Message;
 			}
 			this.AtualizarAjustes();
-			this.MostrarMensagem(item.Titulo + " · " + text);
-			this.Registrar(item.Titulo + " · " + text);
+			this.MostrarMensagem(item.Titulo + " · " + mensagem);
+			this.Registrar(item.Titulo + " · " + mensagem);
 		}
 		
 		private void RestaurarTudo() {
@@ -128,67 +128,67 @@ namespace SelviTec {
 				return;
 			}
 			// Counts only restores that report true, and collects one message per failure.
-			int num = 0;
-			List<string> list = new List<string>();
+			int restauradas = 0;
+			List<string> falhas = new List<string>();
 			try {
 				using (new BloqueioUsuario()) {
 					// Each area is restored in its own try, so one failure does not stop the rest.
 					try {
-						if (this.EditorEnergia().Restaurar(new Action<string>(this.Registrar))) {
-							num++;
+						if (this.EditorEnergia().Restaurar(this.Registrar)) {
+							restauradas++;
 						}
 					} catch (Exception ex) {
-						list.Add("Energia personalizada · " + ex.Message);
+						falhas.Add("Energia personalizada · " + ex.Message);
 					}
 					try {
 						if (new PlanoAltoDesempenho(this.consultaEnergia, new CopiaPlanoRegistro()).Restaurar()) {
-							num++;
+							restauradas++;
 						}
-					} catch (Exception ex2) {
-						list.Add("Energia de versões anteriores · " + ex2.Message);
+					} catch (Exception ex) {
+						falhas.Add("Energia de versões anteriores · " + ex.Message);
 					}
 					try {
-						if (this.EditorEntrada().Restaurar(new Action<string>(this.Registrar))) {
-							num++;
+						if (this.EditorEntrada().Restaurar(this.Registrar)) {
+							restauradas++;
 						}
-					} catch (Exception ex3) {
-						list.Add("Mouse e teclado · " + ex3.Message);
+					} catch (Exception ex) {
+						falhas.Add("Mouse e teclado · " + ex.Message);
 					}
-					foreach (string text in this.registroGpu.Jogos()) {
+					foreach (string jogo in this.registroGpu.Jogos()) {
 						try {
-							if (new OtimizadorGpu(this.registroGpu).Restaurar(text)) {
-								num++;
+							if (new OtimizadorGpu(this.registroGpu).Restaurar(jogo)) {
+								restauradas++;
 							}
-						} catch (Exception ex4) {
-							list.Add("GPU · " + ex4.Message);
+						} catch (Exception ex) {
+							falhas.Add("GPU · " + ex.Message);
 						}
 					}
 
 					foreach (Painel.LinhaAjuste linhaAjuste in this.ajustes) {
 						try {
 							if (linhaAjuste.Ajuste.Restaurar()) {
-								num++;
+								restauradas++;
 							}
-						} catch (Exception ex5) {
-							list.Add(linhaAjuste.Titulo + " · " + ex5.Message);
+						} catch (Exception ex) {
+							falhas.Add(linhaAjuste.Titulo + " · " + ex.Message);
 						}
 					}
 				}
-			} catch (Exception ex6) {
-				list.Add(ex6.Message);
+			} catch (Exception ex) {
+				falhas.Add(ex.Message);
 			}
 			this.AtualizarAjustes();
-			string text2 = "Preferências restauradas: " + num + ".";
-			this.MostrarMensagem((list.Count == 0) ? text2 : (text2 + " Falhas: " + list.Count + "."));
-			if (list.Count > 0) {
-				MessageBox.Show(this.Janela, text2 + "\n\n" + string.Join("\n", list), "Hyper · Restauração", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+			string resumo = "Preferências restauradas: " + restauradas + ".";
+			this.MostrarMensagem((falhas.Count == 0) ? resumo : (resumo + " Falhas: " + falhas.Count + "."));
+			if (falhas.Count > 0) {
+				MessageBox.Show(this.Janela, resumo + "\n\n" + string.Join("\n", falhas), "Hyper · Restauração", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 			}
 		}
 		
 		private void AbrirConfiguracao(string destino) {
 			// Lookup ignores case. These destinations switch to an internal page instead of
 			// launching anything, including the Task Manager path.
-			Dictionary<string, string> dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
+			Dictionary<string, string> paginasInternas = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
 				{ "ms-settings:startupapps", "Inicializacao" },
 				{ "ms-settings:storagesense", "Armazenamento" },
 				{ "ms-settings:storagepolicies", "Armazenamento" },
@@ -207,11 +207,9 @@ namespace SelviTec {
 				return;
 			}
 			if (destino == "hyper:biblioteca") {
-				Window janela = this.Janela;
-				Action aoAbrir = delegate {
+				FerramentasJanela.AbrirBiblioteca(this.Janela, delegate {
 					this.Navegar("Gpu");
-				};
-				FerramentasJanela.AbrirBiblioteca(janela, aoAbrir);
+				});
 				return;
 			}
 			if (destino == "hyper:monitor") {
@@ -238,9 +236,9 @@ namespace SelviTec {
 				FerramentasJanela.AbrirSeguranca(this.Janela);
 				return;
 			}
-			string text;
-			if (dictionary.TryGetValue(destino, out text)) {
-				this.Navegar(text);
+			string pagina;
+			if (paginasInternas.TryGetValue(destino, out pagina)) {
+				this.Navegar(pagina);
 				return;
 			}
 			// Anything else is handed to the shell. A failure to launch is reported as a message
@@ -269,11 +267,11 @@ namespace SelviTec {
 			}
 			// Converts bytes to megabits: bytes * 8 / 1,000,000. 250000 gives "2,0 Mb/s". Below 1
 			// Mb it switches to kilobits, so 50000 gives "400 kb/s".
-			double num = bytes.Value * 8.0 / 1000000.0;
-			if (num >= 1.0) {
-				return num.ToString("N1", Painel.Portugues) + " Mb/s";
+			double megabits = bytes.Value * 8.0 / 1000000.0;
+			if (megabits >= 1.0) {
+				return megabits.ToString("N1", Painel.Portugues) + " Mb/s";
 			}
-			return (num * 1000.0).ToString("N0", Painel.Portugues) + " kb/s";
+			return (megabits * 1000.0).ToString("N0", Painel.Portugues) + " kb/s";
 		}
 		
 		private static Geometry Arco(double fracao) {
@@ -281,25 +279,25 @@ namespace SelviTec {
 			if (fracao <= 0.0) {
 				return Geometry.Empty;
 			}
-			Point point = new Point(43.0, 43.0);
+			Point centro = new Point(43.0, 43.0);
 			// A full turn is drawn as an ellipse because an arc whose start and end points
 			// coincide renders nothing.
 			if (fracao >= 1.0) {
-				return new EllipseGeometry(point, 35.5, 35.5);
+				return new EllipseGeometry(centro, 35.5, 35.5);
 			}
 			// The arc starts at the top of a circle centred at (43, 43) with radius 35.5 and runs
 			// clockwise. At 0.25 it ends at (78.5, 43). The large-arc flag is needed once the
 			// fraction passes 0.5.
-			double num = 6.283185307179586 * fracao;
-			Point point2 = new Point(point.X, point.Y - 35.5);
-			Point point3 = new Point(point.X + 35.5 * Math.Sin(num), point.Y - 35.5 * Math.Cos(num));
-			PathFigure pathFigure = new PathFigure {
-				StartPoint = point2
+			double angulo = 2 * Math.PI * fracao;
+			Point inicio = new Point(centro.X, centro.Y - 35.5);
+			Point fim = new Point(centro.X + 35.5 * Math.Sin(angulo), centro.Y - 35.5 * Math.Cos(angulo));
+			PathFigure figura = new PathFigure {
+				StartPoint = inicio
 			};
-			pathFigure.Segments.Add(new ArcSegment(point3, new Size(35.5, 35.5), 0.0, fracao > 0.5, SweepDirection.Clockwise, true));
+			figura.Segments.Add(new ArcSegment(fim, new Size(35.5, 35.5), 0.0, fracao > 0.5, SweepDirection.Clockwise, true));
 			return new PathGeometry(new PathFigure[]
 			{
-				pathFigure
+				figura
 			});
 		}
 		
@@ -397,12 +395,12 @@ namespace SelviTec {
 					this.Diferenca = "Indisponível";
 					return;
 				}
-				double num = Math.Round((depois.Value - antes.Value) * escalaDelta, 1);
-				this.Diferenca = ((num == 0.0) ? "Sem variação" : (num.ToString("+#,##0.0;-#,##0.0", Painel.Portugues) + unidadeDelta));
+				double delta = Math.Round((depois.Value - antes.Value) * escalaDelta, 1);
+				this.Diferenca = ((delta == 0.0) ? "Sem variação" : (delta.ToString("+#,##0.0;-#,##0.0", Painel.Portugues) + unidadeDelta));
 				// After rounding, a zero delta is neither favourable nor unfavourable. An
 				// unavailable side leaves both flags false.
-				this.Favoravel = (menorMelhor ? (num < 0.0) : (num > 0.0));
-				this.Desfavoravel = (menorMelhor ? (num > 0.0) : (num < 0.0));
+				this.Favoravel = (menorMelhor ? (delta < 0.0) : (delta > 0.0));
+				this.Desfavoravel = (menorMelhor ? (delta > 0.0) : (delta < 0.0));
 			}
 		}
 	
@@ -573,28 +571,26 @@ namespace SelviTec {
 
 			internal bool Corresponde(string termo) {
 				CompareInfo compareInfo = Painel.Portugues.CompareInfo;
-				string text = ((this.Grupo == "Visual") ? "Aparência" : this.Grupo);
+				string grupoExibido = ((this.Grupo == "Visual") ? "Aparência" : this.Grupo);
 				// An empty term matches every item. Matching ignores case and accents, and the
 				// "Visual" group is searched under its displayed name "Aparência".
-				return termo.Length == 0 || compareInfo.IndexOf(this.Titulo, termo, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0 || compareInfo.IndexOf(this.Descricao, termo, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0 || compareInfo.IndexOf(text, termo, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0;
+				return termo.Length == 0 || compareInfo.IndexOf(this.Titulo, termo, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0 || compareInfo.IndexOf(this.Descricao, termo, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0 || compareInfo.IndexOf(grupoExibido, termo, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0;
 			}
 
 			internal void Atualizar() {
 				try {
-					bool pending;
-					bool? flag = this.Ajuste.Ler(out pending);
-					this.estadoAtual = flag;
-					bool valueOrDefault = flag.GetValueOrDefault();
-					bool flag2 = this.Ajuste.Objetivo;
+					bool copia;
+					bool? estado = this.Ajuste.Ler(out copia);
+					this.estadoAtual = estado;
 					// A null state (Windows default) never counts as applied, even when the goal
 					// is false.
-					this.Aplicado = (valueOrDefault == flag2 && flag != null);
-					this.PodeRestaurar = pending;
+					this.Aplicado = (estado.GetValueOrDefault() == this.Ajuste.Objetivo && estado != null);
+					this.PodeRestaurar = copia;
 					this.Disponivel = true;
-					// AtualizarBotao reads Disponivel, so that flag must be set first.
+					// AtualizarBotao reads Disponivel, so that estado must be set first.
 					this.AtualizarBotao();
-					this.Estado = ((flag == null) ? "Padrão do Windows" : (flag.Value ? "Ativado" : "Desativado"));
-					if (pending) {
+					this.Estado = ((estado == null) ? "Padrão do Windows" : (estado.Value ? "Ativado" : "Desativado"));
+					if (copia) {
 						this.Estado += "  ·  Cópia disponível";
 					}
 					this.Notificar();
@@ -704,53 +700,51 @@ namespace SelviTec {
 				// Points are spaced 218 / max(7, count - 1) apart, so a short history is never
 				// stretched across the full width. With 3 samples the spacing is 218 / 7 ≈ 31.1;
 				// with the full 40 it is 218 / 39 ≈ 5.59.
-				double num = 218.0 / (double)Math.Max(7, this.valores.Count - 1);
-				double num6;
+				double espacamento = 218.0 / Math.Max(7, this.valores.Count - 1);
+				double escala;
 				if (teto != null) {
-					num6 = teto.GetValueOrDefault();
+					escala = teto.GetValueOrDefault();
 				} else {
 					// With no ceiling given, the scale is the largest sample but never below
 					// 128000. This keeps near-idle traffic from filling the whole chart height.
-					num6 = Math.Max(128000.0, Enumerable.Max(this.valores));
+					escala = Math.Max(128000.0, Enumerable.Max(this.valores));
 				}
-				double num2 = num6;
-				PointCollection pointCollection = new PointCollection();
+				PointCollection pontos = new PointCollection();
 				// The first x is chosen so the newest sample always lands at x = 218 and the line
 				// grows in from the right.
-				double num7 = 218.0 - num * (double)(this.valores.Count - 1);
-				foreach (double num8 in this.valores) {
-					double num3 = num7;
+				double x = 218.0 - espacamento * (this.valores.Count - 1);
+				foreach (double amostra in this.valores) {
 					// Maps 0 to y = 75 and the ceiling to y = 3. The ratio is clamped to 0..1, so
 					// values above the ceiling stay inside the chart.
-					double num4 = 75.0 - 72.0 * Math.Min(1.0, Math.Max(0.0, num8 / num2));
-					pointCollection.Add(new Point(num3, num4));
-					num7 += num;
+					double y = 75.0 - 72.0 * Math.Min(1.0, Math.Max(0.0, amostra / escala));
+					pontos.Add(new Point(x, y));
+					x += espacamento;
 				}
 				// A single point would give a polyline with no segments. A copy 2 px to the left
 				// makes a visible stub.
-				if (pointCollection.Count == 1) {
-					Point point = pointCollection[0];
-					pointCollection.Insert(0, new Point(point.X - 2.0, point.Y));
+				if (pontos.Count == 1) {
+					Point primeiro = pontos[0];
+					pontos.Insert(0, new Point(primeiro.X - 2.0, primeiro.Y));
 				}
-				PathFigure pathFigure = new PathFigure {
-					StartPoint = pointCollection[0]
+				PathFigure figuraLinha = new PathFigure {
+					StartPoint = pontos[0]
 				};
-				pathFigure.Segments.Add(new PolyLineSegment(pointCollection.Skip(1), true));
+				figuraLinha.Segments.Add(new PolyLineSegment(pontos.Skip(1), true));
 				this.linha.Data = new PathGeometry(new PathFigure[]
 				{
-					pathFigure
+					figuraLinha
 				});
 				// The fill is closed down to the baseline y = 77 under both the first and the last
 				// point.
-				PathFigure pathFigure2 = new PathFigure {
-					StartPoint = new Point(pointCollection[0].X, 77.0),
+				PathFigure figuraArea = new PathFigure {
+					StartPoint = new Point(pontos[0].X, 77.0),
 					IsClosed = true
 				};
-				pathFigure2.Segments.Add(new PolyLineSegment(pointCollection, true));
-				pathFigure2.Segments.Add(new LineSegment(new Point(pointCollection[pointCollection.Count - 1].X, 77.0), true));
+				figuraArea.Segments.Add(new PolyLineSegment(pontos, true));
+				figuraArea.Segments.Add(new LineSegment(new Point(pontos[pontos.Count - 1].X, 77.0), true));
 				this.area.Data = new PathGeometry(new PathFigure[]
 				{
-					pathFigure2
+					figuraArea
 				});
 			}
 			
@@ -792,11 +786,11 @@ namespace SelviTec {
 				this.hardware = HardwarePc.Ler();
 				this.analise = AnaliseLocal.Analisar(this.hardware, log);
 				log(this.analise.Origem + " · " + this.analise.Motivo);
-				foreach (string str in this.hardware.Gpus)
+				foreach (string gpu in this.hardware.Gpus)
 				{
-					log("GPU detectada · " + str);
+					log("GPU detectada · " + gpu);
 				}
-				this.painel.NaInterface(new Action(this.ExibirAnalise));
+				this.painel.NaInterface(this.ExibirAnalise);
 			}
 			
 			public void AplicarEnergia(Action<string> log)
@@ -816,7 +810,7 @@ namespace SelviTec {
 				this.painel.EditorEnergia().Aplicar(this.painel.consultaEnergia.Atual(), configuracaoEnergia, log);
 				// Marks the loaded power plans as stale after the change.
 				this.painel.planosCarregados = false;
-				this.painel.NaInterface(new Action(this.ExibirEnergia));
+				this.painel.NaInterface(this.ExibirEnergia);
 			}
 			
 			public void AplicarGpu(Action<string> log)
@@ -884,7 +878,7 @@ namespace SelviTec {
 					}
 					passo.etapa = this.etapas[progresso.indice];
 					log(passo.etapa.Key);
-					this.painel.NaInterface(new Action(passo.Exibir));
+					this.painel.NaInterface(passo.Exibir);
 					try
 					{
 						passo.etapa.Value(log);
@@ -917,7 +911,7 @@ namespace SelviTec {
 					this.painel.ExibirEtapaOtimizacao(this.painel.Obter<ProgressBar>("ProgressoOtimizacao").Value, "Interrompido", "Abra o histórico para conferir as etapas aplicadas.");
 					return;
 				}
-				string text = (this.falhas == 0) ? "Otimização concluída. Ajustes confirmados." : ("Otimização encerrada com " + this.falhas + " etapas pendentes. Confira o histórico.");
+				string mensagem = (this.falhas == 0) ? "Otimização concluída. Ajustes confirmados." : ("Otimização encerrada com " + this.falhas + " etapas pendentes. Confira o histórico.");
 				this.painel.ExibirEtapaOtimizacao(100.0, (this.falhas == 0) ? "Concluído" : "Com pendências", string.Concat(new object[]
 				{
 					this.comparacao.Count((Painel.ComparacaoAjuste item) => item.Mudou),
@@ -926,12 +920,12 @@ namespace SelviTec {
 					" verificadas.",
 					(this.falhas > 0) ? (" " + this.falhas + " etapas precisam de revisão.") : ""
 				}));
-				this.painel.Obter<TextBlock>("EstadoOperacao").Text = text;
+				this.painel.Obter<TextBlock>("EstadoOperacao").Text = mensagem;
 				if (this.painel.execucaoJanela != null)
 				{
-					this.painel.execucaoJanela.Concluir(text);
+					this.painel.execucaoJanela.Concluir(mensagem);
 				}
-				this.painel.MostrarMensagem(text);
+				this.painel.MostrarMensagem(mensagem);
 			}
 		}
 	}
