@@ -62,7 +62,7 @@ namespace SelviTec
                 new KeyValuePair<string, Action<Action<string>>>("Priorizar desempenho da CPU", log => AperfeicoarEnergia(log, analise, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Detectar jogos e priorizar a placa de vídeo", log => AplicarSelecaoGpu(log, analise, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Configurar mouse e teclado", log => AplicarEntradaDireta(log, true)),
-                new KeyValuePair<string, Action<Action<string>>>("Configurar recursos de jogos", log => AplicarPerformanceExtras(log, comparacao)),
+                new KeyValuePair<string, Action<Action<string>>>("Configurar recursos de jogos", log => ConfigurarRecursosJogos(log, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Reduzir efeitos visuais do Windows", log => ConfigurarCategoria("Visual", log, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Ajustar o Explorador de arquivos", log => ConfigurarCategoria("Explorador", log, comparacao)),
                 new KeyValuePair<string, Action<Action<string>>>("Aplicar preferências de privacidade", log => ConfigurarCategoria("Privacidade", log, comparacao)),
@@ -85,15 +85,14 @@ namespace SelviTec
                         return;
                     }
 
-                    AplicativoAberto[] lista = appsSelecionados;
-                    if (lista.Length == 0)
+                    if (appsSelecionados.Length == 0)
                     {
                         log("Redução de memória · Nenhum aplicativo selecionado");
                         // The app list is refreshed even when nothing was selected.
                         NaInterface(AtualizarApps);
                         return;
                     }
-                    foreach (AplicativoAberto app in lista)
+                    foreach (AplicativoAberto app in appsSelecionados)
                     {
                         try
                         {
@@ -110,7 +109,7 @@ namespace SelviTec
 
             // Cancelling returns before any control is disabled or execucaoJanela is created, so
             // nothing needs undoing.
-            if (System.Windows.MessageBox.Show(Janela,
+            if (MessageBox.Show(Janela,
                 "Aplicar os ajustes de energia, GPU por jogo, entrada, efeitos visuais e privacidade? As opções de limpeza seguem as caixas marcadas no painel. Os ajustes anteriores ficam salvos para restauração.",
                 "Hyper · Preparar para jogos",
                 MessageBoxButton.OKCancel,
@@ -122,9 +121,9 @@ namespace SelviTec
             // Created before ExecutarOperacao so that ExibirEtapaOtimizacao can push progress into
             // it from the first measurement on.
             execucaoJanela = new ExecucaoJanela(Janela);
-            var legadoBotao = Obter<System.Windows.Controls.Button>("OtimizarPC");
-            legadoBotao.IsEnabled = false;
-            legadoBotao.Content = "Otimizando…";
+            var botaoOtimizar = Obter<Button>("OtimizarPC");
+            botaoOtimizar.IsEnabled = false;
+            botaoOtimizar.Content = "Otimizando…";
             Obter<CheckBox>("IncluirMemoriaOtimizacao").IsEnabled = false;
             Obter<CheckBox>("IncluirTemporariosOtimizacao").IsEnabled = false;
             Obter<TextBlock>("ResumoTemporariosOtimizacao").Text = "";
@@ -178,8 +177,8 @@ namespace SelviTec
                     ExibirEtapaOtimizacao(100d, concluiu ? "Concluído" : "Atenção", concluiu ? "Perfil aplicado." : "Uma ou mais etapas precisam de revisão.");
                     execucaoJanela?.Concluir(concluiu ? "Concluído · 100%" : "Atenção necessária");
                     execucaoJanela = null;
-                    legadoBotao.IsEnabled = true;
-                    legadoBotao.Content = "Executar";
+                    botaoOtimizar.IsEnabled = true;
+                    botaoOtimizar.Content = "Executar";
                     Obter<CheckBox>("IncluirMemoriaOtimizacao").IsEnabled = true;
                     Obter<CheckBox>("IncluirTemporariosOtimizacao").IsEnabled = true;
                 });
@@ -209,7 +208,7 @@ namespace SelviTec
             AplicarGpuConhecida(analise == null ? Sistema.Gpus() : analise.Hardware.Placas, log);
         }
 
-        private void AplicarPerformanceExtras(Action<string> log, List<ComparacaoAjuste> comparacao)
+        private void ConfigurarRecursosJogos(Action<string> log, List<ComparacaoAjuste> comparacao)
         {
             ConfigurarCategoria("Jogos", log, comparacao);
         }
@@ -332,7 +331,7 @@ namespace SelviTec
             bool aceleracao = Obter<CheckBox>("AceleracaoMouse").IsChecked == true;
             // An existing nonzero acceleration value is kept. 1 is used only when it was off, and
             // turning it off writes 0.
-            valores[2] = (uint)(aceleracao ? (valores[2] == 0 ? 1 : valores[2]) : 0);
+            valores[2] = aceleracao ? (valores[2] == 0 ? 1 : valores[2]) : 0;
             // Entries 0 and 1 are filled only when both are zero, so values already set in Windows
             // are kept.
             if (aceleracao && valores[0] == 0 && valores[1] == 0)
@@ -439,7 +438,7 @@ namespace SelviTec
                 {
                     throw new InvalidOperationException("Carregue e selecione um plano-base.");
                 }
-                uint[] v = camposEnergia.Select(campo =>
+                uint[] valores = camposEnergia.Select(campo =>
                 {
                     uint valor;
                     // NumberStyles.None accepts digits only, so signs, separators, decimals and
@@ -455,8 +454,8 @@ namespace SelviTec
                 // a message.
                 ConfiguracaoEnergia configuracao = new ConfiguracaoEnergia
                 {
-                    MinAC = v[0], MaxAC = v[1], TelaAC = checked(v[2] * 60), SonoAC = checked(v[3] * 60),
-                    MinDC = v[4], MaxDC = v[5], TelaDC = checked(v[6] * 60), SonoDC = checked(v[7] * 60)
+                    MinAC = valores[0], MaxAC = valores[1], TelaAC = checked(valores[2] * 60), SonoAC = checked(valores[3] * 60),
+                    MinDC = valores[4], MaxDC = valores[5], TelaDC = checked(valores[6] * 60), SonoDC = checked(valores[7] * 60)
                 };
                 configuracao.Validar();
                 ExecutarOperacao("Configurar energia", log =>
@@ -484,14 +483,13 @@ namespace SelviTec
                 return;
             }
 
-            IEnumerable<AplicativoAberto> fonte = Obter<ItemsControl>("Aplicativos").ItemsSource as IEnumerable<AplicativoAberto> ?? Enumerable.Empty<AplicativoAberto>();
-            AplicativoAberto[] lista = fonte.Where(item => item.Selecionado).ToArray();
+            AplicativoAberto[] lista = (Obter<ItemsControl>("Aplicativos").ItemsSource as IEnumerable<AplicativoAberto> ?? Enumerable.Empty<AplicativoAberto>()).Where(item => item.Selecionado).ToArray();
             if (lista.Length == 0)
             {
                 MostrarMensagem("Marque os aplicativos que deseja ajustar.");
                 return;
             }
-            if (System.Windows.MessageBox.Show(
+            if (MessageBox.Show(
                 Janela,
                 "Reduzir a memória residente dos aplicativos selecionados? O Windows pode recarregar dados e o app pode ficar mais lento temporariamente.",
                 "Hyper · Memória",
@@ -534,14 +532,14 @@ namespace SelviTec
                 MostrarMensagem("Selecione um serviço na lista.");
                 return;
             }
-            string nome = iniciar ? "Iniciar" : "Parar";
-            if (System.Windows.MessageBox.Show(Janela, nome + " o serviço " + item.Titulo + "? Isso pode afetar o recurso associado ao serviço.",
+            string acao = iniciar ? "Iniciar" : "Parar";
+            if (MessageBox.Show(Janela, acao + " o serviço " + item.Titulo + "? Isso pode afetar o recurso associado ao serviço.",
                 "Hyper · Serviço selecionado", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes)
             {
                 return;
             }
 
-            ExecutarOperacao(nome + " serviço", log =>
+            ExecutarOperacao(acao + " serviço", log =>
             {
                 // item.Detalhe is used as the service name; item.Titulo appears only in messages.
                 using (ServiceController servico = new ServiceController(item.Detalhe))
@@ -693,7 +691,7 @@ namespace SelviTec
                 return;
             }
             string aviso = definitivo ? "Exclusão definitiva. Os arquivos serão removidos do disco." : "Confira os arquivos selecionados antes de continuar.";
-            if (System.Windows.MessageBox.Show(Janela, acao + " · " + lista.Length + " arquivos?\n\n" + aviso,
+            if (MessageBox.Show(Janela, acao + " · " + lista.Length + " arquivos?\n\n" + aviso,
                 "Hyper · Arquivos", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) != MessageBoxResult.Yes)
             {
                 return;

@@ -67,13 +67,13 @@ namespace SelviTec
             Clique("AtualizarGpu", AtualizarGpu);
             Clique("EscolherJogoGpu", () =>
             {
-                var arquivo = new OpenFileDialog
+                var dialogo = new OpenFileDialog
                 {
                     Title = "Selecionar o executável do jogo",
                     Filter = "Executável do jogo (*.exe)|*.exe",
                     CheckFileExists = true
                 };
-                if (arquivo.ShowDialog(Janela) == true) Obter<TextBox>("JogoGpu").Text = arquivo.FileName;
+                if (dialogo.ShowDialog(Janela) == true) Obter<TextBox>("JogoGpu").Text = dialogo.FileName;
             });
             Clique("OtimizarGpu", () => AlterarGpu(false));
             Clique("RestaurarGpu", () => AlterarGpu(true));
@@ -159,8 +159,7 @@ namespace SelviTec
                 {
                     // The "runas" verb works only through the shell, so UseShellExecute must stay
                     // true.
-                    var execucao = new ProcessStartInfo(processo.MainModule.FileName) { UseShellExecute = true, Verb = "runas" };
-                    using (Process.Start(execucao)) { }
+                    using (Process.Start(new ProcessStartInfo(processo.MainModule.FileName) { UseShellExecute = true, Verb = "runas" })) { }
                 }
                 // Reached only if Process.Start succeeded. If the elevation prompt is declined or
                 // fails, Start throws, and the current window stays open.
@@ -280,12 +279,11 @@ namespace SelviTec
                     bool? anterior;
                     // Every item in the group must implement IAjusteConfiguravel. Otherwise the
                     // cast throws and the item counts as a failure like any other.
-                    var etapa = ((IAjusteConfiguravel)item.Ajuste).Configurar(item.Ajuste.Objetivo, out anterior);
+                    var alterado = ((IAjusteConfiguravel)item.Ajuste).Configurar(item.Ajuste.Objetivo, out anterior);
                     var resultado = new ComparacaoAjuste(item.Titulo, anterior, item.Ajuste.Objetivo);
                     comparacao.Add(resultado);
-                    Action atualizar = () => item.Escolha = item.Ajuste.Objetivo ? "Ativar" : "Desativar";
-                    NaInterface(atualizar);
-                    log(item.Titulo + " · " + resultado.Antes + " → " + resultado.Depois + (etapa ? " · Alterado e confirmado" : " · Já configurado"));
+                    NaInterface(() => item.Escolha = item.Ajuste.Objetivo ? "Ativar" : "Desativar");
+                    log(item.Titulo + " · " + resultado.Antes + " → " + resultado.Depois + (alterado ? " · Alterado e confirmado" : " · Já configurado"));
                 }
                 catch (Exception ex)
                 {
@@ -313,11 +311,11 @@ namespace SelviTec
 
         private void AplicarEnergiaDireta(Action<string> log)
         {
-            var entrada = ConfiguracaoEnergia.ParaJogos();
+            var configuracao = ConfiguracaoEnergia.ParaJogos();
             // ParaJogos defaults are used except for this field, which is forced to 0 for the
             // direct action.
-            entrada.PreferenciaCpuAC = 0;
-            EditorEnergia().Aplicar(consultaEnergia.Atual(), entrada, log);
+            configuracao.PreferenciaCpuAC = 0;
+            EditorEnergia().Aplicar(consultaEnergia.Atual(), configuracao, log);
             // Clearing the flag makes the plan list reload on next use, since the active plan's
             // settings just changed.
             planosCarregados = false;
@@ -345,12 +343,11 @@ namespace SelviTec
             double? folgaPercentual = recursos.Ram.HasValue ? 100 - recursos.Ram.Value : (double?)null;
             // Free RAM in GB is total × free percent / 100. With 16 GB at 92% use, 16 × 8 / 100 =
             // 1.28 GB free, which is at or under 1.5 GB, so the reduction goes ahead.
-            double? folgaGb = recursos.RamTotal.HasValue && folgaPercentual.HasValue ? recursos.RamTotal.Value * folgaPercentual.Value : (double?)null;
-            double? folga = folgaGb.HasValue ? folgaGb.Value / 100 : (double?)null;
+            double? folgaGb = recursos.RamTotal.HasValue && folgaPercentual.HasValue ? recursos.RamTotal.Value * folgaPercentual.Value / 100 : (double?)null;
             // The automatic pass runs only when usage is at least 80% or free RAM is 1.5 GB or
             // less. If the total or the percentage is unknown, nothing is trimmed, even under high
             // usage.
-            if (!folga.HasValue || (!emergencia && !(folga.Value <= 1.5)))
+            if (!folgaGb.HasValue || (!emergencia && !(folgaGb.Value <= 1.5)))
             {
                 log("A redução automática de memória é reservada para situações de pressão na RAM.");
                 return;
