@@ -35,7 +35,7 @@ namespace SelviTec
         /// </summary>
         private void SalvarPerfil()
         {
-            var caixa = new Microsoft.Win32.SaveFileDialog { FileName = "PC Fast.hyper.json", Filter = "Perfil Hyper|*.hyper.json" };
+            var caixa = new SaveFileDialog { FileName = "PC Fast.hyper.json", Filter = "Perfil Hyper|*.hyper.json" };
             if (caixa.ShowDialog(Janela) != true) return;
             try
             {
@@ -66,7 +66,7 @@ namespace SelviTec
         }
         private void ImportarPerfil()
         {
-            var caixa = new Microsoft.Win32.OpenFileDialog { Filter = "Perfil Hyper|*.hyper.json", CheckFileExists = true };
+            var caixa = new OpenFileDialog { Filter = "Perfil Hyper|*.hyper.json", CheckFileExists = true };
             if (caixa.ShowDialog(Janela) != true) return;
             try
             {
@@ -114,10 +114,7 @@ namespace SelviTec
             var botoesTema = new WrapPanel();
             foreach (var nome in new[]{"Azul", "Escuro"})
             {
-                // Each button captures its own copy of the name, so each one applies its own theme
-                // whatever the foreach capture rules are.
-                var nome2 = nome;
-                botoesTema.Children.Add(NovoBotao(nome2, delegate { AplicarTemaHyper(nome2, true); }));
+                botoesTema.Children.Add(NovoBotao(nome, delegate { AplicarTemaHyper(nome, true); }));
             }
             tema.Children.Add(botoesTema);
             // Stored state is read before the checkbox is built. A missing value counts as 1, so

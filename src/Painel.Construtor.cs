@@ -78,7 +78,7 @@ namespace SelviTec
             ConfigurarPaginasSistema();
             ConfigurarOperacoes();
             ConfigurarCentral();
-            ConfigurarNovoPainel();
+            ConfigurarPaginasAdicionais();
             foreach (var pagina in Paginas)
             {
                 var destino = pagina;

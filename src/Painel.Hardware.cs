@@ -8,7 +8,7 @@ namespace SelviTec
 {
     internal sealed partial class Painel
     {
-        private void ConfigurarNovoPainel()
+        private void ConfigurarPaginasAdicionais()
         {
             ConfigurarMeuPc();
             ConfigurarHardwareMonitor();
@@ -35,38 +35,38 @@ namespace SelviTec
             // This rearranges a layout built elsewhere by position, so Desempenho needs at least
             // two Grid children. The first must end with the disk card, and the second must start
             // with the CPU card and end with the memory card.
-            var grid = desempenho.Children.OfType<Grid>().ToArray();
-            var disco = grid[0].Children.OfType<Border>().Last();
-            // The disk card comes out of grid[0] before the GPU card is added there, so Last()
+            var grades = desempenho.Children.OfType<Grid>().ToArray();
+            var disco = grades[0].Children.OfType<Border>().Last();
+            // The disk card comes out of grades[0] before the GPU card is added there, so Last()
             // still finds the disk card and not the new one.
-            grid[0].Children.Remove(disco);
-            var cpu = grid[1].Children.OfType<Border>().First();
-            var memoria = grid[1].Children.OfType<Border>().Last();
-            grid[1].Children.Remove(cpu);
-            grid[1].Children.Remove(memoria);
+            grades[0].Children.Remove(disco);
+            var cpu = grades[1].Children.OfType<Border>().First();
+            var memoria = grades[1].Children.OfType<Border>().Last();
+            grades[1].Children.Remove(cpu);
+            grades[1].Children.Remove(memoria);
             Grid.SetColumn(disco, 0);
             Grid.SetColumn(cpu, 2);
-            grid[1].Children.Add(disco);
-            grid[1].Children.Add(cpu);
+            grades[1].Children.Add(disco);
+            grades[1].Children.Add(cpu);
 
-            var discoAtividade = NovoCartao(gpu);
-            Grid.SetColumn(discoAtividade, 2);
-            grid[0].Children.Add(discoAtividade);
+            var cartaoGpu = NovoCartao(gpu);
+            Grid.SetColumn(cartaoGpu, 2);
+            grades[0].Children.Add(cartaoGpu);
             graficoGpu = new Grafico(serieGpu, areaGpu);
 
-            var discos = (StackPanel)disco.Child;
-            var cabecalho = discos.Children.OfType<DockPanel>().First();
+            var conteudoDisco = (StackPanel)disco.Child;
+            var cabecalho = conteudoDisco.Children.OfType<DockPanel>().First();
             valorDiscoAtividade = cabecalho.Children.OfType<TextBlock>().First();
             // Detaching the original binding makes the text set here and in ExibirSensores the
             // only source for this field.
             System.Windows.Data.BindingOperations.ClearBinding(valorDiscoAtividade, TextBlock.TextProperty);
             valorDiscoAtividade.Text = "—";
             cabecalho.Children.OfType<TextBlock>().Last().Text = "Disco · atividade";
-            descricaoDiscoIo = discos.Children.OfType<TextBlock>().Last();
+            descricaoDiscoIo = conteudoDisco.Children.OfType<TextBlock>().Last();
             System.Windows.Data.BindingOperations.ClearBinding(descricaoDiscoIo, TextBlock.TextProperty);
             descricaoDiscoIo.Text = "Aguardando contadores de leitura e escrita.";
-            var seriesDisco = (Canvas)discos.Children.OfType<Viewbox>().First().Child;
-            var caminhosDisco = seriesDisco.Children.OfType<System.Windows.Shapes.Path>().ToArray();
+            var canvasDisco = (Canvas)conteudoDisco.Children.OfType<Viewbox>().First().Child;
+            var caminhosDisco = canvasDisco.Children.OfType<System.Windows.Shapes.Path>().ToArray();
             // Path order in the disk canvas matters. Index 2 becomes the line and index 1 the
             // filled area, matching Grafico(line, area) as used for the GPU chart.
             System.Windows.Data.BindingOperations.ClearBinding(caminhosDisco[1], System.Windows.Shapes.Path.DataProperty);
@@ -118,8 +118,7 @@ namespace SelviTec
         {
             // The read runs off the UI thread. The await resumes on the dispatcher, so
             // ExibirHardwareDetalhado can touch controls.
-            var dados = await System.Threading.Tasks.Task.Run(() => HardwareDetalhado.Ler());
-            ExibirHardwareDetalhado(dados);
+            ExibirHardwareDetalhado(await System.Threading.Tasks.Task.Run(() => HardwareDetalhado.Ler()));
         }
 
         internal void ExibirHardwareDetalhado(DadoHardware[] dados)
@@ -228,7 +227,7 @@ namespace SelviTec
             {
                 // This collects the headers of the groups that are expanded now, so a rebuild
                 // keeps them open. Only the first build opens the first group by default.
-                var recolhidos = gruposSensores.Children.OfType<Expander>().Where(e => e.IsExpanded).Select(e => (string)e.Header).ToArray();
+                var expandidos = gruposSensores.Children.OfType<Expander>().Where(e => e.IsExpanded).Select(e => (string)e.Header).ToArray();
                 bool primeiraMontagem = gruposSensores.Children.Count == 0;
                 gruposSensores.Children.Clear();
                 foreach (var grupo in sensores.GroupBy(s => s.Grupo))
@@ -248,7 +247,7 @@ namespace SelviTec
                     {
                         Header = grupo.Key,
                         Foreground = Brushes.White,
-                        IsExpanded = recolhidos.Contains(grupo.Key) || (primeiraMontagem && gruposSensores.Children.Count == 0),
+                        IsExpanded = expandidos.Contains(grupo.Key) || (primeiraMontagem && gruposSensores.Children.Count == 0),
                         Content = lista,
                         Margin = new Thickness(0, 6, 0, 6)
                     });

@@ -46,8 +46,8 @@ namespace SelviTec
                     depois.Ram.HasValue && depois.RamTotal.HasValue ? depois.Ram.Value * depois.RamTotal.Value * 10.24 : (double?)null,
                     " MiB", " MiB", true, 1),
                 new ComparacaoRecurso(mesmaUnidade ? "Disco livre · " + depois.Unidade : "Disco livre",
-                    mesmaUnidade ? antes.DiscoLivre : (double?)null,
-                    mesmaUnidade ? depois.DiscoLivre : (double?)null,
+                    mesmaUnidade ? antes.DiscoLivre : null,
+                    mesmaUnidade ? depois.DiscoLivre : null,
                     " GiB", " MiB", false, 1024)
             };
         }
@@ -113,7 +113,7 @@ namespace SelviTec
             Obter<ItemsControl>("ListaJogos").ItemsSource = ajustes.Where(delegate (LinhaAjuste item) { return item.Grupo == "Jogos"; }).ToArray();
             Obter<ItemsControl>("AtalhosJogos").ItemsSource = new[]
             {
-                new Atalho("\uE945", "Energia para jogar", "Configure CPU, tela e suspensão no SelviTec.", @"ms-settings:powersleep"),
+                new Atalho("\uE945", "Energia para jogar", "Configure CPU, tela e suspensão no SelviTec.", "ms-settings:powersleep"),
                 new Atalho("\uE950", "Preparar memória", "Confira os aplicativos abertos e o uso de RAM.", Path.Combine(Environment.SystemDirectory, "Taskmgr.exe")),
                 new Atalho("\uE968", "Diagnóstico de rede", "Confira adaptadores, conectividade e cache DNS.", "ms-settings:network"),
                 new Atalho("\uE765", "Mouse e teclado", "Configure precisão, repetição e filtros de entrada.", "selvitec:entrada"),
@@ -138,7 +138,7 @@ namespace SelviTec
             Clique("SensorArmazenamento", delegate { LerLimpeza(true); });
             Clique("GerenciarRede", delegate
             {
-                ExecutarOperacao("Diagnóstico de rede", delegate (Action<string> log) { comandos.Executar("ipconfig.exe", "/all", log); }, null, null, false, null);
+                ExecutarOperacao("Diagnóstico de rede", delegate (Action<string> log) { comandos.Executar("ipconfig.exe", "/all", log); });
             });
         }
 
@@ -188,7 +188,7 @@ namespace SelviTec
             Clique("ManutDisco", delegate { ExecutarVerificacoes(false, false, true); });
             Clique("ManutDns", delegate
             {
-                ExecutarOperacao("Limpar cache DNS", delegate (Action<string> log) { comandos.Executar("ipconfig.exe", "/flushdns", log); }, null, null, false, null);
+                ExecutarOperacao("Limpar cache DNS", delegate (Action<string> log) { comandos.Executar("ipconfig.exe", "/flushdns", log); });
             });
             Clique("ManutLimpeza", delegate { Navegar("Armazenamento"); LerLimpeza(false); });
             Clique("ManutInicializacao", delegate { Navegar("Inicializacao"); });
@@ -234,7 +234,7 @@ namespace SelviTec
                         (grupo == "Selecionados" && app.Selecionado)) &&
                     (Portugues.CompareInfo.IndexOf(app.Nome, termo,
                         CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0 ||
-                     !(app.Id.IndexOf(termo, StringComparison.OrdinalIgnoreCase) < 0));
+                     app.Id.IndexOf(termo, StringComparison.OrdinalIgnoreCase) >= 0);
             };
             Action filtrar = delegate
             {
@@ -312,7 +312,7 @@ namespace SelviTec
                                 falhas++;
                         }
                     }
-                    catch (System.ComponentModel.Win32Exception erro)
+                    catch (Win32Exception erro)
                     {
                         throw new InvalidOperationException("Não foi possível abrir o WinGet. Verifique o Instalador de Aplicativo do Windows. " + erro.Message, erro);
                     }
@@ -320,7 +320,7 @@ namespace SelviTec
                 // Failures are reported once, after every selected app has been tried.
                 if (falhas != 0)
                     throw new InvalidOperationException(falhas + " aplicativo(s) retornaram um erro. Confira o histórico.");
-            }, null, null, false, null);
+            });
         }
 
         private void ExecutarVerificacoes(bool arquivos, bool imagem, bool disco)
@@ -348,7 +348,7 @@ namespace SelviTec
                 if (disco)
                     comandos.Executar("cmd.exe", "/d /c chkdsk " + Path.GetPathRoot(Environment.SystemDirectory).TrimEnd('\\') + " /scan", log);
                 log("Verificação independente concluída. Nenhum reparo foi aplicado.");
-            }, null, null, false, null);
+            });
         }
 
         private void ExecutarReparo(bool imagem, bool arquivos)
@@ -376,7 +376,7 @@ namespace SelviTec
                 if (arquivos)
                     comandos.Executar("sfc.exe", "/scannow", log);
                 log("Comandos encerrados. Confira o resultado informado pelo Windows e reinicie se solicitado.");
-            }, null, null, false, null);
+            });
         }
 
         private static TextBlock NovoTexto(string texto, double tamanho = 14)

@@ -18,7 +18,7 @@ namespace SelviTec
         {
             public void ExibirAnalise() { painel.Obter<TextBlock>("ResumoAnalise").Text = analise.Origem + " · " + analise.Motivo; }
             private void ExibirEnergia() { painel.Obter<TextBlock>("EstadoEnergia").Text = "Configuração recomendada conferida no plano ativo."; }
-            private static bool qk(Painel.ComparacaoAjuste item) { return item.Mudou; }
+            private static bool Mudou(Painel.ComparacaoAjuste item) { return item.Mudou; }
             internal sealed class Progresso
             {
                 public int indice;
@@ -201,7 +201,7 @@ namespace SelviTec
                 AmostraSensor[] amostras = null;
                 // Sensor samples are read only for the HardwareMonitor and Desempenho pages. In
                 // every other case amostras stays null.
-                Leitura leitura = await Task.Run(() => { Leitura leiaAgora = pagina == "Memoria" ? MonitorSistema.LerRecursos() : monitor.Ler(); if (pagina == "HardwareMonitor" || pagina == "Desempenho") amostras = leitorSensores.Ler(leiaAgora); return leiaAgora; });
+                Leitura leitura = await Task.Run(() => { Leitura lida = pagina == "Memoria" ? MonitorSistema.LerRecursos() : monitor.Ler(); if (pagina == "HardwareMonitor" || pagina == "Desempenho") amostras = leitorSensores.Ler(lida); return lida; });
                 if (timer.IsEnabled && paginaAtual == pagina)
                 {
                     if (pagina == "Memoria") ExibirUsoMemoria(leitura); else ExibirLeitura(leitura);
