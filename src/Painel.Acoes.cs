@@ -28,7 +28,7 @@ namespace SelviTec {
 			}
 			// Ram is a percentage of RamTotal. For example, 25% of 16 GiB shows as 4,0 GiB in use.
 			// Both values must be known, or the "unavailable" text is shown.
-			this.Obter<TextBlock>("MemoriaUso").Text = ((leitura.Ram == null || leitura.RamTotal == null) ? "Uso de memória indisponível" : string.Format(Painel.Portugues, "{0:N1} de {1:N1} GiB em uso ({2})", new object[]
+			this.Obter<TextBlock>("MemoriaUso").Text = ((leitura.Ram == null || leitura.RamTotal == null) ? "Uso de memória indisponível" : string.Format(Painel.Cultura, "{0:N1} de {1:N1} GiB em uso ({2})", new object[]
 			{
 				leitura.Ram.Value * leitura.RamTotal.Value / 100.0,
 				leitura.RamTotal.Value,
@@ -258,7 +258,7 @@ namespace SelviTec {
 			if (valor == null) {
 				return "—";
 			}
-			return valor.Value.ToString("N0", Painel.Portugues) + "%";
+			return valor.Value.ToString("N0", Painel.Cultura) + "%";
 		}
 		
 		private static string Velocidade(double? bytes) {
@@ -269,9 +269,9 @@ namespace SelviTec {
 			// Mb it switches to kilobits, so 50000 gives "400 kb/s".
 			double megabits = bytes.Value * 8.0 / 1000000.0;
 			if (megabits >= 1.0) {
-				return megabits.ToString("N1", Painel.Portugues) + " Mb/s";
+				return megabits.ToString("N1", Painel.Cultura) + " Mb/s";
 			}
-			return (megabits * 1000.0).ToString("N0", Painel.Portugues) + " kb/s";
+			return (megabits * 1000.0).ToString("N0", Painel.Cultura) + " kb/s";
 		}
 		
 		private static Geometry Arco(double fracao) {
@@ -389,14 +389,14 @@ namespace SelviTec {
 				// Scaled deltas use two decimals for before/after values. The delta itself is
 				// rounded to one decimal after scaling.
 				string format = (escalaDelta == 1.0) ? "N1" : "N2";
-				this.Antes = ((antes == null) ? "—" : (antes.Value.ToString(format, Painel.Portugues) + unidade));
-				this.Depois = ((depois == null) ? "—" : (depois.Value.ToString(format, Painel.Portugues) + unidade));
+				this.Antes = ((antes == null) ? "—" : (antes.Value.ToString(format, Painel.Cultura) + unidade));
+				this.Depois = ((depois == null) ? "—" : (depois.Value.ToString(format, Painel.Cultura) + unidade));
 				if (antes == null || depois == null) {
 					this.Diferenca = "Indisponível";
 					return;
 				}
 				double delta = Math.Round((depois.Value - antes.Value) * escalaDelta, 1);
-				this.Diferenca = ((delta == 0.0) ? "Sem variação" : (delta.ToString("+#,##0.0;-#,##0.0", Painel.Portugues) + unidadeDelta));
+				this.Diferenca = ((delta == 0.0) ? "Sem variação" : (delta.ToString("+#,##0.0;-#,##0.0", Painel.Cultura) + unidadeDelta));
 				// After rounding, a zero delta is neither favourable nor unfavourable. An
 				// unavailable side leaves both flags false.
 				this.Favoravel = (menorMelhor ? (delta < 0.0) : (delta > 0.0));
@@ -570,7 +570,7 @@ namespace SelviTec {
 			}
 
 			internal bool Corresponde(string termo) {
-				CompareInfo compareInfo = Painel.Portugues.CompareInfo;
+				CompareInfo compareInfo = Painel.Cultura.CompareInfo;
 				string grupoExibido = ((this.Grupo == "Visual") ? "Aparência" : this.Grupo);
 				// An empty term matches every item. Matching ignores case and accents, and the
 				// "Visual" group is searched under its displayed name "Aparência".

@@ -212,7 +212,7 @@ namespace SelviTec
         /// <summary>
         /// This returns whatever culture Idioma holds right now, which may be English.
         /// </summary>
-        private static CultureInfo Portugues { get { return Idioma.Cultura; } }
+        private static CultureInfo Cultura { get { return Idioma.Cultura; } }
         private void ConfigurarManutencaoExtra()
         {
             var pagina = Obter<StackPanel>("Manutencao");

@@ -295,7 +295,7 @@ namespace SelviTec
             Obter<Path>("AgulhaPainel").Visibility = disponiveis == 0 ? Visibility.Collapsed : Visibility.Visible;
             // If the culture's percent pattern puts a space before the sign, it is removed so the
             // index shows "75%".
-            Obter<TextBlock>("IndicePainel").Text = disponiveis == 0 ? "—" : fracao.ToString("P0", Portugues).Replace(" %", "%");
+            Obter<TextBlock>("IndicePainel").Text = disponiveis == 0 ? "—" : fracao.ToString("P0", Cultura).Replace(" %", "%");
             // With the numbers above this reads "15 de 20 verificados no estado recomendado · 4
             // indisponíveis". The suffix appears only when some tweak is unavailable.
             Obter<TextBlock>("ResumoIndicePainel").Text = recomendados + " de " + disponiveis + " verificados no estado recomendado" + (disponiveis < ajustes.Length ? " · " + (ajustes.Length - disponiveis) + " indisponíveis" : "");
@@ -312,12 +312,12 @@ namespace SelviTec
             Obter<TextBlock>("Disco").Text = Percentual(leitura.Disco);
             // When free space is unknown, a fixed message replaces the size and drive label.
             Obter<TextBlock>("Espaco").Text = leitura.DiscoLivre.HasValue
-                ? leitura.DiscoLivre.Value.ToString("N1", Portugues) + " GiB livres · " + leitura.Unidade
+                ? leitura.DiscoLivre.Value.ToString("N1", Cultura) + " GiB livres · " + leitura.Unidade
                 : "Espaço livre indisponível";
             Obter<TextBlock>("Download").Text = "↓ " + Velocidade(leitura.Download);
             Obter<TextBlock>("Upload").Text = "↑ " + Velocidade(leitura.Upload);
-            var memoriaTotal = leitura.RamTotal.HasValue ? " · " + leitura.RamTotal.Value.ToString("N1", Portugues) + " GiB de RAM" : "";
-            Obter<TextBlock>("Hardware").Text = string.Format(Portugues, "{0} processadores lógicos{1} · Windows", Environment.ProcessorCount, memoriaTotal);
+            var memoriaTotal = leitura.RamTotal.HasValue ? " · " + leitura.RamTotal.Value.ToString("N1", Cultura) + " GiB de RAM" : "";
+            Obter<TextBlock>("Hardware").Text = string.Format(Cultura, "{0} processadores lógicos{1} · Windows", Environment.ProcessorCount, memoriaTotal);
             ExibirUsoMemoria(leitura);
             // CPU, RAM and disk are plotted against a fixed ceiling of 100. Network passes null
             // instead and plots download and upload added together.

@@ -225,7 +225,7 @@ namespace SelviTec
             }
             Obter<ProgressBar>("ProgressoOtimizacao").Value = progresso;
             Obter<TextBlock>("EstadoOtimizacao").Text = Idioma.Texto(estado);
-            Obter<TextBlock>("PercentualOtimizacao").Text = progresso.ToString("N0", Portugues) + "%";
+            Obter<TextBlock>("PercentualOtimizacao").Text = progresso.ToString("N0", Cultura) + "%";
             Obter<TextBlock>("EtapaOtimizacao").Text = Idioma.Texto(descricao);
         }
 
@@ -267,12 +267,12 @@ namespace SelviTec
             // Ram is a percentage of RamTotal. If either reading is missing, memory use is
             // reported as unavailable, and 80% or more counts as high use.
             string ram = leitura.RamTotal == null || leitura.Ram == null ? "Uso de memória indisponível."
-                : string.Format(Portugues, "{0:N1} GiB de RAM · {1:N0}% em uso. {2}", leitura.RamTotal, leitura.Ram,
+                : string.Format(Cultura, "{0:N1} GiB de RAM · {1:N0}% em uso. {2}", leitura.RamTotal, leitura.Ram,
                     leitura.Ram >= 80 ? "Uso elevado agora. Revise os aplicativos abertos." : "Revise os aplicativos se notar lentidão.");
             // Low space means under 10 GiB free, or the disk at 90% use or more.
             string disco = leitura.DiscoLivre == null
                 ? "Espaço livre indisponível."
-                : string.Format(Portugues, "{0:N1} GiB livres em {1}. {2}", leitura.DiscoLivre, leitura.Unidade,
+                : string.Format(Cultura, "{0:N1} GiB livres em {1}. {2}", leitura.DiscoLivre, leitura.Unidade,
                     leitura.DiscoLivre < 10 || leitura.Disco >= 90 ? "Pouco espaço disponível. Analise os temporários." : "Você pode revisar os temporários antigos.");
             string hardware = limitado
                 ? "Hardware com poucos recursos. O Hyper atualiza o monitor a cada 6 segundos nas telas de Início e Memória."
@@ -637,7 +637,7 @@ namespace SelviTec
             // attempt.
             ExibirArquivos(ignorados.ToArray(), false);
             string resumo = string.Format(
-                Portugues,
+                Cultura,
                 "Temporários · {0} removidos · {1:N2} MiB em arquivos · {2} ignorados",
                 removidos,
                 bytes / 1024d / 1024d,
@@ -662,10 +662,10 @@ namespace SelviTec
                 // Replaced on the UI thread. AlterarArquivos reads the selection from this array.
                 arquivosLimpeza = itens;
                 Obter<TextBlock>("TemporariosInicio").Text = (itens.Sum(item => item.Comprimento) / 1024d / 1024d)
-                    .ToString("N1", Portugues) + " MiB encontrados";
+                    .ToString("N1", Cultura) + " MiB encontrados";
                 Obter<ItemsControl>("ArquivosLimpeza").ItemsSource = itens;
                 Obter<TextBlock>("ResumoLimpeza").Text = string.Format(
-                    Portugues,
+                    Cultura,
                     "{0} arquivos · {1:N1} MiB · {2}",
                     itens.Length,
                     itens.Sum(item => item.Comprimento) / 1024d / 1024d,

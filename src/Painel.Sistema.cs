@@ -59,7 +59,7 @@ namespace SelviTec
             // run history instead of showing 0 of 0.
             Obter<TextBlock>("ResumoComparacao").Text = comparacao.Count == 0
                 ? "Nenhuma preferência confirmada. Confira o histórico da execução."
-                : string.Format(Portugues, "{0} · {1} de {2} preferências conferidas mudaram.", titulo, mudou, comparacao.Count);
+                : string.Format(Cultura, "{0} · {1} de {2} preferências conferidas mudaram.", titulo, mudou, comparacao.Count);
             Obter<ItemsControl>("ListaComparacao").ItemsSource =
                 comparacao.OrderByDescending(delegate (ComparacaoAjuste item) { return item.Mudou; }).ToArray();
             Obter<TabControl>("AbasExecucao").SelectedItem = Obter<TabItem>("AbaComparacao");
@@ -86,7 +86,7 @@ namespace SelviTec
                 TextBox log = Obter<TextBox>("LogOperacoes");
                 if (execucaoJanela != null)
                     execucaoJanela.Registrar(texto);
-                log.AppendText(DateTime.Now.ToString("HH:mm:ss", Portugues) + "  " + Idioma.Texto(texto) + Environment.NewLine);
+                log.AppendText(DateTime.Now.ToString("HH:mm:ss", Cultura) + "  " + Idioma.Texto(texto) + Environment.NewLine);
                 // Once the log exceeds 100000 characters, only the last 80000 are kept, so old
                 // lines drop off and the box never grows without limit.
                 if (log.Text.Length > 100000)
@@ -232,7 +232,7 @@ namespace SelviTec
                 // only case.
                 return (grupo == null || grupo == "Todos" || grupo == app.Categoria ||
                         (grupo == "Selecionados" && app.Selecionado)) &&
-                    (Portugues.CompareInfo.IndexOf(app.Nome, termo,
+                    (Cultura.CompareInfo.IndexOf(app.Nome, termo,
                         CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0 ||
                      app.Id.IndexOf(termo, StringComparison.OrdinalIgnoreCase) >= 0);
             };

@@ -130,8 +130,8 @@ namespace SelviTec
                 if (!fechada)
                 {
                     Obter<ItemsControl>("Lista" + pagina).ItemsSource = itens;
-                    // The time is formatted with the Portugues culture on a 24-hour clock.
-                    estado.Text = (itens.Length == 0) ? "Nenhum item disponível nesta leitura." : (itens.Length + " itens · Atualizado às " + DateTime.Now.ToString("HH:mm:ss", Portugues));
+                    // The time is formatted with Cultura on a 24-hour clock.
+                    estado.Text = (itens.Length == 0) ? "Nenhum item disponível nesta leitura." : (itens.Length + " itens · Atualizado às " + DateTime.Now.ToString("HH:mm:ss", Cultura));
                 }
             }
             catch (Exception ex)
