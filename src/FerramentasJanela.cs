@@ -43,14 +43,14 @@ namespace SelviTec
         /// The local Background overrides the Background set by the window's Button style.
         /// </summary>
         internal static Button Botao(string nome, Action acao) { var b=new Button{Content=nome,Background=new SolidColorBrush(Color.FromRgb(0,111,230)),Foreground=Brushes.White,Padding=new Thickness(16,9,16,9),Margin=new Thickness(0,8,8,8),Cursor=System.Windows.Input.Cursors.Hand}; b.Click+=(s,e)=>acao(); return b; }
-        private static StackPanel Painel(Window janela) { var p=new StackPanel{Margin=new Thickness(24)}; janela.Content=new ScrollViewer{Content=p,VerticalScrollBarVisibility=ScrollBarVisibility.Auto}; return p; }
+        private static StackPanel CriarConteudo(Window janela) { var p=new StackPanel{Margin=new Thickness(24)}; janela.Content=new ScrollViewer{Content=p,VerticalScrollBarVisibility=ScrollBarVisibility.Auto}; return p; }
 
         internal static void AbrirMouse(Window dona)
         {
             // Only one mouse window may exist, because the raw input registration belongs to the
             // whole process. Closing the window removes that registration.
             if(janelaMouse!=null) { janelaMouse.Activate(); return; }
-            var janela=CriarJanela(dona,"Teste do mouse",900,620); janelaMouse=janela; var p=Painel(janela);
+            var janela=CriarJanela(dona,"Teste do mouse",900,620); janelaMouse=janela; var p=CriarConteudo(janela);
             p.Children.Add(Texto("Teste do mouse",26));
             p.Children.Add(Texto("Mova o mouse continuamente dentro da área abaixo. A taxa conta os eventos de movimento recebidos em janelas de pelo menos um segundo; não mede a latência do clique nem altera o polling rate.",14));
             TextBlock leitura=Texto("Aguardando movimento…",24); p.Children.Add(leitura);
@@ -112,7 +112,7 @@ namespace SelviTec
         }
         internal static void AbrirMonitor(Window dona)
         {
-            var janela=CriarJanela(dona,"Teste de monitor",820,530); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Teste de monitor",820,530); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Teste de monitor",26));
             p.Children.Add(Texto("Teste local de cores, uniformidade e movimento. Escolha a tela arrastando a janela de teste para o monitor desejado antes de maximizar. Esc sai; Espaço alterna as cores. A animação não certifica o tempo de resposta do painel.",14));
             p.Children.Add(Botao("Cores e pixels",()=>TelaMonitor(janela,false)));
@@ -148,7 +148,7 @@ namespace SelviTec
         }
         internal static void AbrirRede(Window dona)
         {
-            var janela=CriarJanela(dona,"Rede e perda de pacotes",840,620); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Rede e perda de pacotes",840,620); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Rede e perda de pacotes",26));
             p.Children.Add(Texto("Envia 20 pedidos ICMP ao destino escolhido. Falhas podem ser bloqueio de ICMP; não comprovam perda no jogo. O teste de velocidade abre o serviço da Cloudflare no navegador e pode consumir bastante banda.",14));
             TextBox destino=new TextBox{Text="1.1.1.1",Padding=new Thickness(10),MaxLength=253}; p.Children.Add(destino);
@@ -205,17 +205,17 @@ namespace SelviTec
         }
         internal static void AbrirOverlay(Window dona)
         {
-            var janela=CriarJanela(dona,"Overlay",680,440); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Overlay",680,440); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Overlay de recursos",26)); p.Children.Add(Texto("Janela sobreposta com CPU e RAM reais. Pode não aparecer sobre jogos em tela cheia exclusiva. FPS e temperaturas não estão disponíveis nesta versão. Feche a janela para desligar.",14));
-            p.Children.Add(Botao("Mostrar CPU e RAM",()=>{ var c=CriarJanela(dona,"Hyper · recursos",300,130); c.MinWidth=200; c.MinHeight=110; c.Topmost=true;c.ResizeMode=ResizeMode.NoResize; var texto=Texto("Coletando…",20); texto.Margin=new Thickness(12); c.Content=texto;
+            p.Children.Add(Botao("Mostrar CPU e RAM",()=>{ var sobreposicao=CriarJanela(dona,"Hyper · recursos",300,130); sobreposicao.MinWidth=200; sobreposicao.MinHeight=110; sobreposicao.Topmost=true;sobreposicao.ResizeMode=ResizeMode.NoResize; var texto=Texto("Coletando…",20); texto.Margin=new Thickness(12); sobreposicao.Content=texto;
                 // The first reading appears after one second. A null value shows a dash. The
                 // overlay is owned by dona, so it stays open after this window closes.
-                var monitor=new MonitorSistema(); var timer=new System.Windows.Threading.DispatcherTimer{Interval=TimeSpan.FromSeconds(1)}; timer.Tick+=(s,e)=>{var l=monitor.Ler(); texto.Text="CPU "+(l.Cpu==null?"—":l.Cpu.Value.ToString("N0")+"%")+"   RAM "+(l.Ram==null?"—":l.Ram.Value.ToString("N0")+"%");}; c.Closed+=(s,e)=>timer.Stop(); timer.Start(); c.Show();}));
+                var monitor=new MonitorSistema(); var timer=new System.Windows.Threading.DispatcherTimer{Interval=TimeSpan.FromSeconds(1)}; timer.Tick+=(s,e)=>{var l=monitor.Ler(); texto.Text="CPU "+(l.Cpu==null?"—":l.Cpu.Value.ToString("N0")+"%")+"   RAM "+(l.Ram==null?"—":l.Ram.Value.ToString("N0")+"%");}; sobreposicao.Closed+=(s,e)=>timer.Stop(); timer.Start(); sobreposicao.Show();}));
             janela.Show();
         }
         internal static void AbrirClipes(Window dona)
         {
-            var janela=CriarJanela(dona,"Clipes e gravação",750,480); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Clipes e gravação",750,480); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Clipes e gravação",26)); p.Children.Add(Texto("Use a captura nativa do Windows: Win+Alt+R inicia ou encerra uma gravação; Win+Alt+G salva os últimos momentos quando a gravação em segundo plano está ativada. A disponibilidade depende do jogo e da Game Bar instalada. O Hyper não inicia gravações em segundo plano.",14));
             p.Children.Add(Botao("Configurar captura do Windows",()=>Abrir("ms-settings:gaming-gamedvr"))); p.Children.Add(Botao("Abrir pasta Vídeos",()=>Abrir(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos))));
             p.Children.Add(Texto("Para captura avançada e replay buffer, o OBS Studio está disponível no catálogo de aplicativos do Hyper.",14));
@@ -223,18 +223,18 @@ namespace SelviTec
         }
         internal static void AbrirComparacao(Window dona)
         {
-            var janela=CriarJanela(dona,"Comparar resultados de GPU",800,550); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Comparar resultados de GPU",800,550); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Comparar resultados de GPU",26)); p.Children.Add(Texto("Compare FPS ou pontuações do mesmo teste, com a mesma resolução e qualidade. Insira resultados medidos; não há uma tabela de desempenho presumido. Isso não executa um benchmark.",14));
             TextBox a=new TextBox{Text="",Padding=new Thickness(9)}; TextBox b=new TextBox{Text="",Padding=new Thickness(9)}; p.Children.Add(Texto("Resultado da placa A",14)); p.Children.Add(a); p.Children.Add(Texto("Resultado da placa B",14)); p.Children.Add(b);
-            TextBlock r=Texto("",22); p.Children.Add(r);
+            TextBlock resultado=Texto("",22); p.Children.Add(resultado);
             // Both values must be positive and finite, so the division is defined. For example, A
             // = 60 and B = 75 gives 125.0% and +25.0%. Parsing uses the current culture.
-            p.Children.Add(Botao("Comparar",()=>{ double va,vb; if(!double.TryParse(a.Text,out va)||!double.TryParse(b.Text,out vb) || double.IsNaN(va)||double.IsInfinity(va)||double.IsNaN(vb)||double.IsInfinity(vb)||va<=0||vb<=0){r.Text="Informe dois valores positivos e finitos.";return;} r.Text="A = 100% · B = "+(100*vb/va).ToString("N1")+"% de A\nDiferença de B em relação a A: "+(100*(vb/va-1)).ToString("+0.0;-0.0;0")+"%"; }));
+            p.Children.Add(Botao("Comparar",()=>{ double va,vb; if(!double.TryParse(a.Text,out va)||!double.TryParse(b.Text,out vb) || double.IsNaN(va)||double.IsInfinity(va)||double.IsNaN(vb)||double.IsInfinity(vb)||va<=0||vb<=0){resultado.Text="Informe dois valores positivos e finitos.";return;} resultado.Text="A = 100% · B = "+(100*vb/va).ToString("N1")+"% de A\nDiferença de B em relação a A: "+(100*(vb/va-1)).ToString("+0.0;-0.0;0")+"%"; }));
             janela.Show();
         }
         internal static void AbrirBiblioteca(Window dona, Action configurarGpu)
         {
-            var janela=CriarJanela(dona,"Biblioteca de jogos",920,620); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Biblioteca de jogos",920,620); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Biblioteca de jogos",26));
             p.Children.Add(Texto("Detecta jogos conhecidos nas bibliotecas Steam e jogos em execução. Você também pode adicionar um executável. A preparação por jogo permite escolher a GPU de alto desempenho no Windows; os arquivos do jogo são preservados.",14));
             var lista=new StackPanel();
@@ -242,7 +242,7 @@ namespace SelviTec
             // Case-insensitive paths keep the same executable from appearing twice when it is both
             // scanned and added by hand.
             HashSet<string> caminhos=new HashSet<string>(StringComparer.OrdinalIgnoreCase); Action redesenhar=null;
-            redesenhar=() => { lista.Children.Clear(); foreach(var arquivo in caminhos.OrderBy(c=>c)) { string jogo=arquivo;
+            redesenhar=() => { lista.Children.Clear(); foreach(var jogo in caminhos.OrderBy(c=>c)) {
                     var bloco=new StackPanel{Margin=new Thickness(0,6,0,10)}; bloco.Children.Add(Texto(System.IO.Path.GetFileNameWithoutExtension(jogo),19)); bloco.Children.Add(Texto(jogo,12));
                     bloco.Children.Add(Botao("Jogar",()=>{
                         // Rechecked on click because the file may have been removed since the
@@ -259,11 +259,11 @@ namespace SelviTec
                 } estado.Text=caminhos.Count+" jogos encontrados nesta sessão."; };
             var procurar=Botao("Procurar jogos",()=>{});
             procurar.Click+=async(s,e)=>{
-                var botao=procurar; botao.IsEnabled=false; estado.Text="Procurando jogos conhecidos…";
+                procurar.IsEnabled=false; estado.Text="Procurando jogos conhecidos…";
                 // The scan runs off the UI thread. Its results are merged into caminhos after the
                 // await, back on the UI thread.
                 try { foreach(var c in await System.Threading.Tasks.Task.Run(()=>JogosDetectados.Listar(_=>{}))) caminhos.Add(c); redesenhar(); }
-                catch(Exception ex) { estado.Text=ex.Message; } finally { botao.IsEnabled=true; }
+                catch(Exception ex) { estado.Text=ex.Message; } finally { procurar.IsEnabled=true; }
             };
             p.Children.Add(procurar);
             p.Children.Add(Botao("Adicionar jogo (.exe)",()=>{ var dialogo=new Microsoft.Win32.OpenFileDialog{Filter="Executável de jogo|*.exe",CheckFileExists=true}; if(dialogo.ShowDialog(janela)==true) { caminhos.Add(dialogo.FileName); redesenhar(); }}));
@@ -273,7 +273,7 @@ namespace SelviTec
         }
         internal static void AbrirSeguranca(Window dona)
         {
-            var janela=CriarJanela(dona,"Segurança e IA",750,480); var p=Painel(janela);
+            var janela=CriarJanela(dona,"Segurança e IA",750,480); var p=CriarConteudo(janela);
             p.Children.Add(Texto("Segurança e IA",26)); p.Children.Add(Texto("Consulte a proteção do Windows e escolha os aplicativos instalados. As otimizações do Hyper preservam o antivírus e não adicionam exclusões automáticas.",14));
             p.Children.Add(Botao("Abrir Segurança do Windows",()=>Abrir("windowsdefender:"))); p.Children.Add(Botao("Gerenciar aplicativos, incluindo Copilot",()=>Abrir("ms-settings:appsfeatures")));
             p.Children.Add(Texto("A análise por IA local é opcional. Na ausência de um modelo disponível, o Hyper utiliza as regras de hardware integradas.",14));
