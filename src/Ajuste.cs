@@ -110,10 +110,10 @@ namespace SelviTec
     {
         private readonly string subchave, nome;
 
-        internal PreferenciaRegistro(string subchave, string valor)
+        internal PreferenciaRegistro(string subchave, string nome)
         {
             this.subchave = subchave;
-            nome = valor;
+            this.nome = nome;
         }
 
         internal override bool? Ler()

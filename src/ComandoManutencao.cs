@@ -95,8 +95,7 @@ namespace SelviTec
                 }
             }
             // Runs even if no shell was ended, and the handle is disposed without waiting.
-            ProcessStartInfo inicio = new ProcessStartInfo(shell) { UseShellExecute = true };
-            using (Process.Start(inicio)) { }
+            using (Process.Start(new ProcessStartInfo(shell) { UseShellExecute = true })) { }
             log("Solicitação de abertura do Explorer enviada.");
         }
 
@@ -108,10 +107,9 @@ namespace SelviTec
                 foreach (string nome in new[] { "bits", "wuauserv", "cryptsvc" })
                     using (ServiceController s = new ServiceController(nome))
                     {
-                        bool executando = s.Status == ServiceControllerStatus.Running;
                         // Recorded before Stop, so a service whose stop times out is still
                         // restarted if it ends up stopped.
-                        paradosPorNos[nome] = executando;
+                        paradosPorNos[nome] = s.Status == ServiceControllerStatus.Running;
                         if (s.Status != ServiceControllerStatus.Stopped)
                         { s.Stop(); s.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(25)); }
                     }

@@ -333,8 +333,7 @@ return original;
 /// sure each node is handled once.
 /// </summary>
 internal static void Aplicar(DependencyObject raiz) {
-var visitados = new HashSet<DependencyObject>();
-Percorrer(raiz, visitados);
+Percorrer(raiz, new HashSet<DependencyObject>());
 }
 
 static void Percorrer(DependencyObject no, HashSet<DependencyObject> visitados) {

@@ -146,7 +146,7 @@ A disponibilidade depende do driver e da GPU. Altere e compare nas configuraçõ
             // it the two entries would merge into one line and the second key would be lost. The
             // leading underscore in "_Atualizar lista" is part of the key and stays at the same
             // place in the translation.
-            const string codigo = "_Atualizar lista|_Refresh list\n" + lista + @"
+            const string pares = "_Atualizar lista|_Refresh list\n" + lista + @"
 Leituras disponíveis no Windows e no driver NVIDIA. Mínimos e máximos da sessão; temperaturas, tensões ou ventoinhas sem suporte aparecem como —. Não instala drivers.|Available Windows and NVIDIA driver readings. Session minimums and maximums; unsupported temperatures, voltages and fans show —. No drivers are installed.
 Uso da GPU: driver NVIDIA ou engine 3D do Windows. — indica leitura indisponível.|GPU usage: NVIDIA driver or Windows 3D engine. — means the reading is unavailable.
 Disco · atividade|Disk · activity
@@ -188,8 +188,8 @@ Compartilha com a Obrevo Code somente o titular, o nome deste PC, a versão e a 
 Padrão do Windows|Windows default";
             // Splitting on both '\r' and '\n' with empty entries removed handles CRLF and LF
             // source line endings alike, so no key or value ends with a stray '\r'.
-            string id; string[] linhas = codigo.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string linha in linhas)
+            string id;
+            foreach (string linha in pares.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 // p is the first '|', so a key can never contain '|' but a translation may. A line
                 // with no '|' (p = -1) or starting with '|' (p = 0, empty key) is skipped.

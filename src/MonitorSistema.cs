@@ -72,14 +72,14 @@ namespace SelviTec
         /// </summary>
         private double? Cpu()
         {
-            long oci, nucleo, usuario;
-            if (!GetSystemTimes(out oci, out nucleo, out usuario)) return null;
-            long ocupadoAgora = nucleo + usuario - oci;
+            long ociosoAgora, nucleo, usuario;
+            if (!GetSystemTimes(out ociosoAgora, out nucleo, out usuario)) return null;
+            long ocupadoAgora = nucleo + usuario - ociosoAgora;
             double? cpu = null;
-            long total = (ocupadoAgora - ocupado) + (oci - ocioso);
+            long total = (ocupadoAgora - ocupado) + (ociosoAgora - ocioso);
             if ((ocupado != 0 || ocioso != 0) && total > 0)
                 cpu = Math.Max(0, Math.Min(100, 100.0 * (ocupadoAgora - ocupado) / total));
-            ocioso = oci;
+            ocioso = ociosoAgora;
             ocupado = ocupadoAgora;
             return cpu;
         }
