@@ -228,7 +228,7 @@ namespace SelviTec
                 string termo = busca.Text.Trim();
                 // A null category lets every app through. "Selecionados" keeps only checked apps,
                 // and any other value must equal the app's category. The name match ignores case
-                // and accents under the Portuguese culture. The id match is ordinal and ignores
+                // and accents under Cultura, the interface culture. The id match is ordinal and ignores
                 // only case.
                 return (grupo == null || grupo == "Todos" || grupo == app.Categoria ||
                         (grupo == "Selecionados" && app.Selecionado)) &&
